@@ -61,7 +61,7 @@ namespace ZenleZa.GT.Configuration
 			string logFile = cfgMan["/cfg/errorlog"];
 			if(logFile != null)
 			{
-				this.excMan.Append(new XmlLogPublisher("InsERT.GT.Configuration", logFile, false));
+				this.excMan.Append(new XmlLogPublisher("ZenleZa.GT.Configuration", logFile, false));
 			}
 
 			// Appended last, after the debug and log publishers, so every published error also
@@ -305,7 +305,7 @@ namespace ZenleZa.GT.Configuration
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
 			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
 			this.Name = "LoginForm";
-			this.Text = "InsERT GT";
+			this.Text = "ZenleZa GT";
 			this.Load += new System.EventHandler(this.LoginForm_Load);
 			this.Paint += new System.Windows.Forms.PaintEventHandler(this.LoginForm_Paint);
 			this.dbLoginPanel.ResumeLayout(false);

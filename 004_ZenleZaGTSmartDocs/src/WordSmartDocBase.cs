@@ -83,7 +83,8 @@ namespace ZenleZa.GT.SmartDocs
 
 		/// <summary>
 		/// The path segments are prefixed with "x:", and that prefix is bound to NAMESPACE. For
-		/// example, "a/b" becomes "/a/b" and then "/x:a/x:b".
+		/// example, "a/b" becomes "/a/b", then "/x:a/x:b", and then "//x:a/x:b", so that nested
+		/// elements are found.
 		/// </summary>
 		protected XMLNode FindNode(XMLNodes objNodes, string node)
 		{
@@ -95,7 +96,7 @@ namespace ZenleZa.GT.SmartDocs
 				StringBuilder xpath = new StringBuilder();
 				xpath.AppendFormat("/{0}", node);
 				xpath.Replace("/", "/x:");
-				xpath.Zenleza(0, "/");
+				xpath.Insert(0, "/");
 
 				return ActiveDoc.SelectSingleNode(xpath.ToString(), bldr.ToString(), false);
 			}
@@ -105,6 +106,31 @@ namespace ZenleZa.GT.SmartDocs
 			}
 
 			return null;
+		}
+
+		/// <summary>
+		/// Returns the text the control shows in the pane, asked of this smart document through its
+		/// ISmartDocument members, so that the solution's own Populate... calls answer: for a combo or
+		/// a list the entry at InitialSelected (counted from 1), for any other control the textbox
+		/// value. The section id is not needed to find the control.
+		/// </summary>
+		protected string GetValueFromControl(int sectionID, int controlID)
+		{
+			ISmartDocument doc = this;
+			SmartDocProperties props = new SmartDocProperties();
+			C_TYPE type = doc.get_ControlTypeFromID(controlID, "Word.Application.11", 0);
+			if(type == C_TYPE.C_TYPE_COMBO || type == C_TYPE.C_TYPE_LISTBOX)
+			{
+				Array list = null;
+				int count = 0, selected = -1;
+				doc.PopulateListOrComboContent(controlID, "Word.Application.11", 0, "", "", null, props, ref list, ref count, ref selected);
+				if(list == null || selected < 1 || selected > count)
+					return "";
+				return (string)list.GetValue(selected - 1);
+			}
+			string val = "";
+			doc.PopulateTextboxContent(controlID, "Word.Application.11", 0, "", "", null, props, ref val);
+			return val;
 		}
 
 		#endregion

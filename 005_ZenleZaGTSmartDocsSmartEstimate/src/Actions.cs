@@ -232,7 +232,7 @@ namespace ZenleZa.GT.SmartDocs.SmartEstimate
                                 Object rows = 1; //wartosc rows musi byc referencja !!!
                                 // The interop method takes the row count by reference, so it must
                                 // be an object variable and not a literal.
-                                currentSel.ZenlezaRowsBelow(ref rows);
+                                currentSel.InsertRowsBelow(ref rows);
 
                                 // Ustawiamy sie na nowo wstawiony wiersz
                                 currentSel.Tables[1].Rows[currentSel.Tables[1].Rows.Count - 1].Select();

@@ -3,12 +3,11 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
 using System.Data;
-using Office = Microsoft.Office.Core;
 using Microsoft.Office.Interop.SmartTag;
 using Word = Microsoft.Office.Interop.Word;
 using ZenleZa.GT.SmartDocs;
 using ZenleZa.GT.Errors;
-using ZenleZa.GT.DataAccessManager;
+using ZenleZa.GT.DataAccess;
 namespace ZenleZa.GT.SmartDocs.SmartLetter {
 	///<summary>
 	///Klasa udostêpniaj¹ca funkcje Smart Tag obs³uguj¹ce spersonalizowane pisma w programie Microsoft Word.

@@ -400,7 +400,7 @@ namespace ZenleZa.GT.SmartDocs.SmartOffer
 					object missingConvRule = Type.Missing;
 					object oFalse =(object) false;
 					((Word._Document)ActiveDoc).Application.Selection.
-						ZenlezaFile(tempPath, ref missingConvRule, ref oFalse,
+						InsertFile(tempPath, ref missingConvRule, ref oFalse,
 						ref oFalse, ref oFalse);
 					File.Delete(tempPath);
 
