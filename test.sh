@@ -9,5 +9,6 @@ trap '[ -z "$server" ] || kill "$server"' EXIT
 out=$(mktemp)
 status=0
 MONO_IOMAP=all xvfb-run -a dotnet test tests/ZenleZaGT.Tests --no-build "$@" 2>&1 | tee "$out" || status=$?
+grep -q "Test Run Aborted" "$out" && status=1
 sed -n 's/.*Failed: *\([0-9]*\), Passed: *\([0-9]*\).*/\2 passed, \1 failed/p' "$out"
 exit $status

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
 
@@ -13,23 +15,38 @@ namespace ZenleZaGT.Tests
 	{
 		public static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
 
-		/// <summary>Writes SmartDoc.xml with the given startup part into a new folder and points the key at it.</summary>
+		/// <summary>Writes SmartDoc.xml (startup part, the error log errors.xml beside it, the rest) into a new folder and points the key at it.</summary>
 		public static string Settings(string startup, string rest = "")
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "zenleza-tests-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
-			File.WriteAllText(Path.Combine(dir, "SmartDoc.xml"), "<cfg><startup>" + startup + "</startup>" + rest + "</cfg>");
-			PointKeyAt(dir);
+			File.WriteAllText(Path.Combine(dir, "SmartDoc.xml"), "<cfg><startup>" + startup + "</startup><errorlog>"
+				+ Path.Combine(dir, "errors.xml") + "</errorlog>" + rest + "</cfg>");
+			using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\ZenleZa\ZenleZa GT\SmartDocs"))
+				key.SetValue("Path", dir);
 			return dir;
 		}
 
-		/// <summary>The settings that ship with the configuration project (the stand-in server, FirmaDemo, Kowalski).</summary>
-		public static void ShippedSettings() { PointKeyAt(Path.Combine(Root, "001_ZenleZaGTConfiguration")); }
-
-		static void PointKeyAt(string dir)
+		/// <summary>Settings for the SQL Server stand-in and a GT login.</summary>
+		public static string Server(string login = @"Kowalski\tajne", string database = "FirmaDemo")
 		{
-			using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\ZenleZa\ZenleZa GT\SmartDocs"))
-				key.SetValue("Path", dir);
+			return Settings(@"<sql_server>localhost</sql_server><sql_login encrypted=""0"">sa\Serwer2026</sql_login>"
+				+ "<database>" + database + @"</database><login encrypted=""0"">" + login + "</login>");
+		}
+
+		/// <summary>Runs act on the first shown form of type T, from a timer that the modal loop showing it runs.</summary>
+		public static void WhenShown<T>(Action<T> act) where T : Form
+		{
+			Timer timer = new Timer { Interval = 50 };
+			timer.Tick += (s, e) =>
+			{
+				T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+				if (form == null)
+					return;
+				timer.Dispose();
+				act(form);
+			};
+			timer.Start();
 		}
 
 		public static T Field<T>(object o, string name)

@@ -15,15 +15,14 @@ namespace ZenleZaGT.Tests
 		public void J1_SettingsAreReadThroughTheRegistryKey()
 		{
 			string dir = Env.Settings(@"<sql_server>localhost</sql_server><auth_mode>sql</auth_mode>
-				<sql_login encrypted=""0"">sa\pa'ss\x</sql_login><database>FirmaDemo</database><login encrypted=""0"">Kowalski\tajne</login>",
-				"<errorlog>log.xml</errorlog>");
+				<sql_login encrypted=""0"">sa\pa'ss\x</sql_login><database>FirmaDemo</database><login encrypted=""0"">Kowalski\tajne</login>");
 			CfgManager cfg = new CfgManager();
 
 			Assert.Equal("sa", cfg.dbUser);
 			Assert.Equal(@"pa'ss\x", cfg.dbPassword);
 			Assert.Equal("Kowalski", cfg.pdmUser);
 			Assert.Equal("tajne", cfg.pdmPassword);
-			Assert.Equal("log.xml", cfg["/cfg/errorlog"]);
+			Assert.Equal(Path.Combine(dir, "errors.xml"), cfg["/cfg/errorlog"]);
 			Assert.Null(cfg["/cfg/smartletter/errorlog"]);
 			Assert.Equal(@"Persist Security Info=False;Trusted_Connection=no;User Id=sa;Password=pa''ss\x;Initial Catalog=FirmaDemo;Data Source=localhost;", cfg.ConnectionString);
 
