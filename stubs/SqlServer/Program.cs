@@ -225,7 +225,7 @@ class Session
 	void Use(string database)
 	{
 		dbName = Program.Databases.Keys.First(k => k.Equals(database, StringComparison.OrdinalIgnoreCase));
-		db = new SqliteConnection("Data Source=" + Program.Databases[dbName]);
+		db = new SqliteConnection("Data Source=" + Program.Databases[dbName] + ";Pooling=False");
 		db.Open();
 		foreach (var d in Program.Databases.Where(d => d.Key != dbName))
 		{
