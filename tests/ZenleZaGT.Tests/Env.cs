@@ -15,13 +15,14 @@ namespace ZenleZaGT.Tests
 	{
 		public static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
 
-		/// <summary>Writes SmartDoc.xml (startup part, the error log errors.xml beside it, the rest) into a new folder and points the key at it.</summary>
+		/// <summary>Writes SmartDoc.xml (startup part, every error log at errors.xml beside it, the rest) into a new folder and points the key at it.</summary>
 		public static string Settings(string startup, string rest = "")
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "zenleza-tests-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
-			File.WriteAllText(Path.Combine(dir, "SmartDoc.xml"), "<cfg><startup>" + startup + "</startup><errorlog>"
-				+ Path.Combine(dir, "errors.xml") + "</errorlog>" + rest + "</cfg>");
+			string log = "<errorlog>" + Path.Combine(dir, "errors.xml") + "</errorlog>";
+			File.WriteAllText(Path.Combine(dir, "SmartDoc.xml"), "<cfg><startup>" + startup + "</startup>" + log + "<smartletter>" + log
+				+ "</smartletter><smartestimate>" + log + "</smartestimate><smartoffer>" + log + "</smartoffer>" + rest + "</cfg>");
 			using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\ZenleZa\ZenleZa GT\SmartDocs"))
 				key.SetValue("Path", dir);
 			return dir;

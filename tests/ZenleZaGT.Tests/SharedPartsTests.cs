@@ -23,7 +23,7 @@ namespace ZenleZaGT.Tests
 			Assert.Equal("Kowalski", cfg.pdmUser);
 			Assert.Equal("tajne", cfg.pdmPassword);
 			Assert.Equal(Path.Combine(dir, "errors.xml"), cfg["/cfg/errorlog"]);
-			Assert.Null(cfg["/cfg/smartletter/errorlog"]);
+			Assert.Null(cfg["/cfg/startup/errorlog"]);
 			Assert.Equal(@"Persist Security Info=False;Trusted_Connection=no;User Id=sa;Password=pa''ss\x;Initial Catalog=FirmaDemo;Data Source=localhost;", cfg.ConnectionString);
 
 			cfg.windowsAuthentication = true;
