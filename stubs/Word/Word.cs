@@ -245,7 +245,15 @@ namespace Microsoft.Office.Interop.Word
 		public Cells Cells { get { return Range.Cells; } }
 		public int Index { get { return Element.ParentNode.ChildNodes.Cast<XmlNode>().Where(n => Document.IsLayout(n, "row")).ToList().IndexOf(Element) + 1; } }
 		public void Select() { Range.Select(); }
-		public void Delete() { Element.ParentNode.RemoveChild(Element); }
+		/// <summary>Removes the row; a selection inside it moves to the next row (else the one before).</summary>
+		public void Delete()
+		{
+			Selection sel = doc.Application.Selection;
+			for (XmlNode n = sel.Element; n != null; n = n.ParentNode)
+				if (n == Element)
+					sel.Element = (XmlElement)(Element.NextSibling ?? Element.PreviousSibling);
+			Element.ParentNode.RemoveChild(Element);
+		}
 	}
 
 	public class Cells : Items<Cell>
