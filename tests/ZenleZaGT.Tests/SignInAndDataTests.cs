@@ -63,11 +63,16 @@ namespace ZenleZaGT.Tests
 			Env.Server(@"Kowalski\zle");
 			CfgManager cfg = Cfg(1);
 			string[] servers = null, companies = null, status = null;
+			string sqlLogin = null;
 			bool stayedOpen = false;
 			Env.WhenShown<LoginForm>(f =>
 			{
 				ComboBox pdmName = Env.Field<ComboBox>(f, "pdmName"), pdmUser = Env.Field<ComboBox>(f, "pdmUser");
 				servers = Env.Field<ComboBox>(f, "dbServer").Items.Cast<object>().Select(o => o.ToString()).ToArray();
+				Env.Field<TextBox>(f, "dbPassword").Text = "zle";
+				Env.Field<Button>(f, "btOk").PerformClick();
+				sqlLogin = Env.Field<Panel>(f, "dbLoginPanel").Visible + "|" + Env.Field<Label>(f, "statusLabel").Text;
+				Env.Field<TextBox>(f, "dbPassword").Text = "Serwer2026";
 				Env.Field<Button>(f, "btOk").PerformClick();
 				companies = pdmName.Items.Cast<object>().Select(o => o.ToString()).Append(pdmName.Text).ToArray();
 
@@ -84,6 +89,7 @@ namespace ZenleZaGT.Tests
 			SqlConnection cn = cfg.GetConnection();
 
 			Assert.Contains(Environment.MachineName, servers);
+			Assert.StartsWith("True|Login failed for user 'sa'.", sqlLogin);
 			Assert.Equal(new[] { "FirmaDemo", "Hurtownia", "FirmaDemo" }, companies);
 			Assert.Equal(new[] { "Nieprawidłowe hasło." }, status);
 			Assert.True(stayedOpen);
