@@ -214,9 +214,7 @@ class Session
 		ack.Write(new byte[] { 1, 0x74, 0x00, 0x00, 0x04 });
 		WriteBVarChar(ack, "Microsoft SQL Server");
 		ack.Write(new byte[] { 11, 0, 0, 0 });
-		w.WriteByte(LoginAck);
-		w.Write(BitConverter.GetBytes((ushort)ack.Length));
-		w.Write(ack.ToArray());
+		w.Write(Token(LoginAck, ack));
 		w.Write(DoneToken(Done, 0, 0));
 		Send(w.ToArray());
 		return true;
@@ -501,11 +499,7 @@ class Session
 		b.WriteByte((byte)(chars ? value.Length / 2 : value.Length));
 		b.Write(value);
 		b.WriteByte(0);
-		var w = new MemoryStream();
-		w.WriteByte(EnvChange);
-		w.Write(BitConverter.GetBytes((ushort)b.Length));
-		w.Write(b.ToArray());
-		return w.ToArray();
+		return Token(EnvChange, b);
 	}
 
 	static byte[] ErrorToken(int number, byte severity, string message)
@@ -519,10 +513,16 @@ class Session
 		WriteBVarChar(b, Environment.MachineName);
 		WriteBVarChar(b, "");
 		b.Write(BitConverter.GetBytes(1));
+		return Token(Error, b);
+	}
+
+	/// <summary>A token with a length: its type, the body's length, the body.</summary>
+	static byte[] Token(byte type, MemoryStream body)
+	{
 		var w = new MemoryStream();
-		w.WriteByte(Error);
-		w.Write(BitConverter.GetBytes((ushort)b.Length));
-		w.Write(b.ToArray());
+		w.WriteByte(type);
+		w.Write(BitConverter.GetBytes((ushort)body.Length));
+		w.Write(body.ToArray());
 		return w.ToArray();
 	}
 
