@@ -270,42 +270,16 @@ class Session
 		return Batch(Convert.ToString(values[0].Value), values.Skip(2).ToList(), true);
 	}
 
+	/// <summary>The project's parameters are strings: nvarchar (max when long).</summary>
 	static object ReadParam(byte[] m, ref int p)
 	{
 		byte type = m[p++];
-		switch (type)
-		{
-			case 0xE7: case 0xEF: case 0xA7: case 0xAF: // nvarchar, nchar, varchar, char
-			{
-				int max = BitConverter.ToUInt16(m, p);
-				p += 2 + 5;
-				byte[] raw = max == 0xFFFF ? ReadPlp(m, ref p) : ReadShortLen(m, ref p);
-				if (raw == null)
-					return DBNull.Value;
-				return type == 0xE7 || type == 0xEF ? Encoding.Unicode.GetString(raw) : Encoding.Latin1.GetString(raw);
-			}
-			case 0x63: // ntext
-			{
-				p += 4 + 5;
-				int len = BitConverter.ToInt32(m, p);
-				p += 4;
-				if (len == -1)
-					return DBNull.Value;
-				string s = Encoding.Unicode.GetString(m, p, len);
-				p += len;
-				return s;
-			}
-			case 0x26: // intn
-			{
-				p++;
-				int len = m[p++];
-				long v = len switch { 0 => 0, 1 => m[p], 2 => BitConverter.ToInt16(m, p), 4 => BitConverter.ToInt32(m, p), _ => BitConverter.ToInt64(m, p) };
-				p += len;
-				return len == 0 ? DBNull.Value : v;
-			}
-			default:
-				throw new NotSupportedException("TDS parameter type 0x" + type.ToString("X2"));
-		}
+		if (type != 0xE7)
+			throw new NotSupportedException("TDS parameter type 0x" + type.ToString("X2"));
+		int max = BitConverter.ToUInt16(m, p);
+		p += 2 + 5;
+		byte[] raw = max == 0xFFFF ? ReadPlp(m, ref p) : ReadShortLen(m, ref p);
+		return raw == null ? DBNull.Value : Encoding.Unicode.GetString(raw);
 	}
 
 	static byte[] ReadShortLen(byte[] m, ref int p)
