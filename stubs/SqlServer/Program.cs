@@ -338,7 +338,7 @@ class Session
 		return w.ToArray();
 	}
 
-	enum SqlType { Int, Bit, Money, Float, DateTime, NVarChar, VarBinary }
+	enum SqlType { Int, Bit, Money, DateTime, NVarChar, VarBinary }
 
 	static SqlType TypeOf(string declared, List<object[]> rows, int col)
 	{
@@ -346,12 +346,11 @@ class Session
 		if (t == "INTEGER" || t == "REAL" || t == "TEXT" || t == "BLOB" || t == "")
 		{
 			object v = rows.Select(r => r[col]).FirstOrDefault(x => x is not DBNull);
-			return v switch { long => SqlType.Int, double => SqlType.Float, byte[] => SqlType.VarBinary, _ => SqlType.NVarChar };
+			return v switch { long => SqlType.Int, double => SqlType.Money, byte[] => SqlType.VarBinary, _ => SqlType.NVarChar };
 		}
 		if (t.Contains("BIT")) return SqlType.Bit;
 		if (t.Contains("INT")) return SqlType.Int;
-		if (t.Contains("MONEY") || t.Contains("DEC") || t.Contains("NUMERIC")) return SqlType.Money;
-		if (t.Contains("FLOAT") || t.Contains("REAL")) return SqlType.Float;
+		if (t.Contains("MONEY") || t.Contains("DEC") || t.Contains("NUMERIC") || t.Contains("FLOAT") || t.Contains("REAL")) return SqlType.Money;
 		if (t.Contains("DATE")) return SqlType.DateTime;
 		if (t.Contains("BINARY") || t.Contains("IMAGE") || t.Contains("BLOB")) return SqlType.VarBinary;
 		return SqlType.NVarChar;
@@ -383,7 +382,6 @@ class Session
 				case SqlType.Int: w.Write(new byte[] { 0x26, 4 }); break;
 				case SqlType.Bit: w.Write(new byte[] { 0x68, 1 }); break;
 				case SqlType.Money: w.Write(new byte[] { 0x6E, 8 }); break;
-				case SqlType.Float: w.Write(new byte[] { 0x6D, 8 }); break;
 				case SqlType.DateTime: w.Write(new byte[] { 0x6F, 8 }); break;
 				case SqlType.VarBinary: w.Write(new byte[] { 0xA5, 0xFF, 0xFF }); break;
 				default:
@@ -424,10 +422,6 @@ class Session
 					w.Write(BitConverter.GetBytes((int)(money >> 32)));
 					w.Write(BitConverter.GetBytes((uint)money));
 				}
-				break;
-			case SqlType.Float:
-				w.WriteByte((byte)(isNull ? 0 : 8));
-				if (!isNull) w.Write(BitConverter.GetBytes(Convert.ToDouble(v, CultureInfo.InvariantCulture)));
 				break;
 			case SqlType.DateTime:
 				w.WriteByte((byte)(isNull ? 0 : 8));
