@@ -89,8 +89,9 @@ namespace ZenleZa.GT.Configuration
 
 		private string ValidParam(string val)
 		{
-			// Doubles single quotes, e.g. O'Brien becomes O''Brien.
-			return val.Replace("\'", "\'\'");
+			// Quotes the connection string value and doubles single quotes inside it, e.g. O'Brien
+			// becomes 'O''Brien'.
+			return "\'" + val.Replace("\'", "\'\'") + "\'";
 		}
 
 		private void ReadSmartDocSettings()

@@ -38,6 +38,8 @@ namespace ZenleZa.GT.Configuration
 		private System.Windows.Forms.ComboBox pdmName;
 		private Bitmap backgroundImage;
 		private CfgManager cfgMan = null;
+		// Database name for each company name shown in pdmName.
+		private System.Collections.Hashtable pdmDbNames = new System.Collections.Hashtable();
 
 		//obsluga wyjatkow
 		private ExceptionManager excMan = new ExceptionManager();
@@ -385,7 +387,7 @@ namespace ZenleZa.GT.Configuration
 					this.statusLabel.Text = "Podłączanie się do podmiotu.";
 
 					//zapisuje podmiot, użytkownika i hasło
-					cfgMan.pdmName = this.pdmName.Text.Trim();
+					cfgMan.pdmName = (string)pdmDbNames[this.pdmName.Text.Trim()];
 					// These values are saved to the configuration before the password is checked,
 					// so they stay there even if the check fails.
 					cfgMan.pdmUser = this.pdmUser.Text.Trim();
@@ -470,9 +472,10 @@ namespace ZenleZa.GT.Configuration
 						// The database list is read before any company name is set in the list, so
 						// it is empty here unless an earlier round added to it.
 						int pos = pdmName.Items.Add(val);
+						pdmDbNames[((string)val).Trim()] = Convert.ToString(dr[0]);
 						//czy to obecnie wybrana baza
 						if(cfgMan.pdmName != null && cfgMan.pdmName.Length !=0 
-							&& cfgMan.pdmName.ToLower().CompareTo(((string)val).ToLower()) == 0)
+							&& cfgMan.pdmName.ToLower().CompareTo(Convert.ToString(dr[0]).ToLower()) == 0)
 						{
 							pdmPos = pos;
 						}
@@ -511,7 +514,7 @@ namespace ZenleZa.GT.Configuration
 				if(this.pdmName.Text.Trim().Length != 0)
 				{
 					//zapisanei nowej nazwy bazy na czas testów połaczenia
-					cfgMan.pdmName = this.pdmName.Text.Trim();
+					cfgMan.pdmName = (string)pdmDbNames[this.pdmName.Text.Trim()];
 				}
 
 				if(this.cn == null) this.cn =  new SqlConnection(cfgMan.ConnectionString);
@@ -527,6 +530,7 @@ namespace ZenleZa.GT.Configuration
 				SqlDataAdapter ad = new SqlDataAdapter(cmd);
 				DataSet ds = new DataSet();
 				ad.Fill(ds);
+				this.cn.Close();
 
 				//ustawienie danych
 				this.pdmUser.DataSource = ds.Tables[0];
@@ -571,7 +575,7 @@ namespace ZenleZa.GT.Configuration
 				}
 
 			}
-			catch(InvalidCastException cExc)
+			catch(Exception cExc)
 			{
 				excMan.Publish(cExc);
 				this.statusLabel.Text = "Nie można pobrać listy serwerów.";

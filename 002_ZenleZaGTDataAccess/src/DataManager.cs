@@ -143,8 +143,9 @@ namespace ZenleZa.GT.DataAccess
         /// Uruchamia zapytanie SQL zwracające rowset, wypełnia DataTable.
         /// </summary>
         /// <param name="sql">Zapytanie SQL.</param>
+        /// <param name="parameters">Parametry zapytania.</param>
         /// <returns>DataTable.</returns>
-        public DataTable FillDataTable(string sql)
+        public DataTable FillDataTable(string sql, params SqlParameter[] parameters)
         {
             try
             {
@@ -156,6 +157,7 @@ namespace ZenleZa.GT.DataAccess
                 cn.Open();
 
                 SqlCommand cmd = new SqlCommand(sql, cn);
+                cmd.Parameters.AddRange(parameters);
 
                 SqlDataAdapter da = new SqlDataAdapter(cmd);
 
@@ -312,8 +314,8 @@ namespace ZenleZa.GT.DataAccess
 
 
                 // Matches on surname and password, and returns the first and last name joined by a
-                // space.
-                sql.Append("select uz_Imie +  ' ' + uz_Nazwisko from pd_Uzytkownik ");
+                // space; a missing name counts as empty.
+                sql.Append("select coalesce(uz_Imie, '') +  ' ' + coalesce(uz_Nazwisko, '') from pd_Uzytkownik ");
                 sql.Append("where uz_Nazwisko=@user and uz_Haslo=@password");
 
                 // A null result from the query (no matching user) throws NullReferenceException at

@@ -61,8 +61,8 @@ namespace ZenleZa.GT.SmartDocs.SmartEstimate
         {
             // Skrypt tworzacy strukture katalogowa w pliku xml.
             System.Reflection.Assembly ass = System.Reflection.Assembly.GetExecutingAssembly();
-            System.IO.Stream defStream = ass.GetManifestResourceStream("ZenleZa.GT.SmartDocs.SmartEstimate.SmartEstimateDef.xml");
-            xmlDesc.Load(defStream);
+            using (System.IO.Stream defStream = ass.GetManifestResourceStream("ZenleZa.GT.SmartDocs.SmartEstimate.SmartEstimateDef.xml"))
+                xmlDesc.Load(defStream);
         }
         private DataTable khListDT;
         private DataTable twListDT;
@@ -181,7 +181,7 @@ namespace ZenleZa.GT.SmartDocs.SmartEstimate
                             if (twDT == null || selectedSymbol == null)
                             {
                                 MessageBox.Show("Nie wprowadzono danych towaru. Wybierz towar.", "Kosztorys", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                return;
+                                break;
                             }
 
                             Word.Range contentRange = (Word.Range)Target;
@@ -199,7 +199,7 @@ namespace ZenleZa.GT.SmartDocs.SmartEstimate
                             // zenleza through the outer catch.
                             if (Convert.ToDecimal(twQuantity) == 0)
                                 if (MessageBox.Show("Ilość jednostek towaru wynosi 0,00. Kontynuować ?", "Kosztorys", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No)
-                                    return;
+                                    break;
 
                             string twValue = GetValueFromControl(SHZAWARTOSC_ID, SHZAWARTOSC_WARTOSC);
                             NumberFormatInfo nfi = CultureInfo.CurrentCulture.NumberFormat;
@@ -212,7 +212,7 @@ namespace ZenleZa.GT.SmartDocs.SmartEstimate
                                 StringBuilder message = new StringBuilder();
                                 message.AppendFormat("Wartość towaru wynosi {0}. Kontynuować ?", twValueDec.ToString("C"));
                                 if (MessageBox.Show(message.ToString(), "Kosztorys", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No)
-                                    return;
+                                    break;
                             }
 
                             Word.Selection currentSel = ((Word._Application)contentRange.Application).Selection;
@@ -332,7 +332,7 @@ namespace ZenleZa.GT.SmartDocs.SmartEstimate
                             if (twDT == null || selectedSymbol == null)
                             {
                                 MessageBox.Show("Nie wprowadzono danych towaru. Wybierz towar.", "Kosztorys", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                return;
+                                break;
                             }
                             Word.Range contentRange = (Word.Range)Target;
 
@@ -365,7 +365,7 @@ namespace ZenleZa.GT.SmartDocs.SmartEstimate
                                                 string twQuantity = GetValueFromControl(SHZAWARTOSC_ID, SHZAWARTOSC_ILOSC);
                                                 if (Convert.ToDecimal(twQuantity) == 0)
                                                     if (MessageBox.Show("Ilość jednostek towaru wynosi 0,00. Kontynuować ?", "Kosztorys", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No)
-                                                        return;
+                                                        break;
 
                                                 string twValue = GetValueFromControl(SHZAWARTOSC_ID, SHZAWARTOSC_WARTOSC);
                                                 NumberFormatInfo nfi = CultureInfo.CurrentCulture.NumberFormat;
@@ -376,7 +376,7 @@ namespace ZenleZa.GT.SmartDocs.SmartEstimate
                                                     StringBuilder message = new StringBuilder();
                                                     message.AppendFormat("Wartość towaru wynosi {0}. Kontynuować ?", twValueDec.ToString("C"));
                                                     if (MessageBox.Show(message.ToString(), "Kosztorys", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No)
-                                                        return;
+                                                        break;
                                                 }
 
                                                 
@@ -567,8 +567,8 @@ namespace ZenleZa.GT.SmartDocs.SmartEstimate
                             if (Value.Trim().Length == 0)
                                 return;
                             StringBuilder sql = new StringBuilder();
-                            sql.Append("select kh_Symbol from kh__Kontrahent ");
-                            sql.AppendFormat("where {0} ", twDlg.Where);
+                            sql.Append("select kh_Symbol from kh__Kontrahent inner join adr__Ewid on adr_IdObiektu = kh__Kontrahent.kh_Id ");
+                            sql.AppendFormat("where adr_TypAdresu = 1 and {0} ", khDlg.Where);
                             sql.AppendFormat(" and kh_Symbol like '{0}%'", dataMan.ValidParam(Value));
                             DataTable khTempDT = dataMan.FillDataTable(sql.ToString());
                             // Exactly one match on the typed symbol prefix loads that customer.
@@ -761,7 +761,7 @@ namespace ZenleZa.GT.SmartDocs.SmartEstimate
                                 foreach (DataRow row in dt.Rows)
                                 {
                                     string symbol = (string)row[0];
-                                    string companyName = (string)row[1];
+                                    string companyName = Convert.ToString(row[1]);
                                     // If the full name is empty, the short name is shown instead.
                                     if (companyName.Length == 0)
                                         companyName = (string)row[2];
@@ -1173,7 +1173,7 @@ namespace ZenleZa.GT.SmartDocs.SmartEstimate
             // The same 9..18 range is read in PopulateListOrComboContent for SHZAWARTOSC_CENATYP,
             // so the two must stay in step or the chosen name will map to the wrong price slot.
             for (int i = 9; i < 19; i++)
-                if ((string)row[i] == selectedPriceType)
+                if ((row[i] as string) == selectedPriceType)
                 {
                     // Parameter columns 9..18 map to price slots 1..10, so idx = i - 8. A column
                     // 12 match selects tc_CenaBrutto4. Zero means no match, and slot 1 is used.
@@ -1235,10 +1235,11 @@ namespace ZenleZa.GT.SmartDocs.SmartEstimate
                         StringBuilder cmd = new StringBuilder();
                         cmd.AppendFormat("select top 1 {0}, wl_LiczbaJednostek, ", rate);
                         cmd.Append("wk_Zakup, wk_Sprzedaz, wk_Sredni ");
-                        cmd.Append("from tw_Cena inner join sl_Waluta on tc_IdWaluta1 = wl_Symbol ");
+                        cmd.Append("from tw_Cena inner join tw__Towar on tc_IdTowar = tw_Id inner join tw_Parametr on twp_Id = 1 ");
+                        cmd.AppendFormat("inner join sl_Waluta on {0} = wl_Symbol ", cur);
                         cmd.Append("left join sl_WalutaKurs on wk_IdWaluty = wl_Id ");
-                        cmd.Append("where wk_Data <= GETDATE() order by wk_Data desc");
-                        DataTable tmpDT = dataMan.FillDataTable(cmd.ToString());
+                        cmd.Append("where tw_Symbol = @symbol and wk_Data <= GETDATE() order by wk_Data desc");
+                        DataTable tmpDT = dataMan.FillDataTable(cmd.ToString(), new System.Data.SqlClient.SqlParameter("@symbol", symbol));
                         // The query uses "top 1", so it returns at most one row. When no rate is
                         // dated today or earlier, the price is set to 0 rather than left in the
                         // foreign currency.

@@ -154,9 +154,9 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 			System.Reflection.Assembly _assembly;
 			//wczytanie zasobu z definicj¹ formantów
 			_assembly = System.Reflection.Assembly.GetExecutingAssembly();
-			System.IO.Stream stream = _assembly.GetManifestResourceStream("ZenleZa.GT.SmartDocs.SmartLetter.SmartLetterDef.xml");
-			//ustawienie zasobu XML jako Ÿród³a formantów
-			xmlDesc.Load(stream);
+			using (System.IO.Stream stream = _assembly.GetManifestResourceStream("ZenleZa.GT.SmartDocs.SmartLetter.SmartLetterDef.xml"))
+				//ustawienie zasobu XML jako Ÿród³a formantów
+				xmlDesc.Load(stream);
 		}
 		/// <summary>
 		/// Funkcja udostepnia nazwy formantów, tak by moga byc wyswietlone w panelu Smart Tag.
@@ -185,7 +185,7 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 		/// <returns>Iloœæ formantów w panelu Smart Tag dla danej sekcji.</returns>
 		public int get_ControlCount(string SmartDocName) {
 			if (SmartDocName == SHZAWARTOSC)
-				return docTemp.Length;
+				return docTemp == null ? 0 : docTemp.Length;
 
 			return base.get_ControlCount(SmartDocName);
 		}
@@ -231,6 +231,8 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 				{
 					case SHKONTRAHENT_NAZWAOK:
 						//rozpoczêcie nowego filtrowania kontrahentów
+						selectedKH = -1;
+						khDT = null;
 						doNotFillList = false;
 						// odœwie¿anie panelu
 						ActiveDoc.SmartDocument.RefreshPane();
@@ -581,7 +583,7 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 							foreach (DataRow row in dt.Rows)
 							{
 								string symbol = (string)row[0];
-								string name = (string)row[1];
+								string name = Convert.ToString(row[1]);
 								if (name.Length == 0)
 									name = (string)row[2];
 								StringBuilder sb = new StringBuilder();

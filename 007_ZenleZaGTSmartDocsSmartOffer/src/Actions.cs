@@ -25,7 +25,7 @@ namespace ZenleZa.GT.SmartDocs.SmartOffer
 		const int SHALL_SEP1	 = 106;
 		const int SHALL_POMOC	 = 107;
 
-		// wybrany towar (indeks na DataRow w twLstDataTable)
+		// wybrany towar (pozycja na liście towarów, od 1)
 		private int selectedItem = -1;
 		// wybrany towar (tw_Symbol)
 		private string selectedSymbol = null;
@@ -40,8 +40,8 @@ namespace ZenleZa.GT.SmartDocs.SmartOffer
 		protected override void InitXmlDesc()
 		{
 			Reflect.Assembly ass = Reflect.Assembly.GetExecutingAssembly();
-			Stream stream = ass.GetManifestResourceStream("ZenleZa.GT.SmartDocs.SmartOffer.SmartOfferDef.xml");
-			xmlDesc.Load(stream);
+			using (Stream stream = ass.GetManifestResourceStream("ZenleZa.GT.SmartDocs.SmartOffer.SmartOfferDef.xml"))
+				xmlDesc.Load(stream);
 		}
 
 		#region ISmartDocument Members
@@ -116,6 +116,7 @@ namespace ZenleZa.GT.SmartDocs.SmartOffer
 			if(ControlID==SHALL_SYMBOL)
 			{
 				symbolPattern = Value;
+				selectedItem = -1;
 				doNotFillList= false;
 			}
 		} // OnTextboxContentChange
@@ -248,7 +249,7 @@ namespace ZenleZa.GT.SmartDocs.SmartOffer
 								if (selectedItem==-1 && selectedSymbol!=null &&
 									selectedSymbol==(string)row[0])
 								{
-									selectedItem = i;
+									selectedItem = i + 1;
 								}
 								i++;
 							}
@@ -327,12 +328,12 @@ namespace ZenleZa.GT.SmartDocs.SmartOffer
 			DataTable dtTW = dataMan.FillDataTable(sb.ToString());
 			
 			ZenlezaValue2Doc("name", (string)dtTW.Rows[0][0]);
-			ZenlezaValue2Doc("shortdesc", (string)dtTW.Rows[0][1]);
+			ZenlezaValue2Doc("shortdesc", Convert.ToString(dtTW.Rows[0][1]));
 			ZenlezaValue2Doc("unit", (string)dtTW.Rows[0][3]);
-			ZenlezaValue2Doc("pkwiu", (string)dtTW.Rows[0][4]);
-			ZenlezaValue2Doc("sww", (string)dtTW.Rows[0][5]);
-			ZenlezaValue2Doc("url", (string)dtTW.Rows[0][6]);
-			ZenlezaValue2Doc("group", (string)dtTW.Rows[0][2]);
+			ZenlezaValue2Doc("pkwiu", Convert.ToString(dtTW.Rows[0][4]));
+			ZenlezaValue2Doc("sww", Convert.ToString(dtTW.Rows[0][5]));
+			ZenlezaValue2Doc("url", Convert.ToString(dtTW.Rows[0][6]));
+			ZenlezaValue2Doc("group", Convert.ToString(dtTW.Rows[0][2]));
 			if (dtTW.Rows[0][7] != DBNull.Value)
 			{
 				ZenlezaValue2Doc("barcode", (string)dtTW.Rows[0][7]);
@@ -474,7 +475,7 @@ namespace ZenleZa.GT.SmartDocs.SmartOffer
 			DataTable dt = dataMan.FillDataTable("select * from tw_Parametr");
 			for(int i= 9; i<19; i++ )
 			{
-				string sPName = (string)dt.Rows[0][i];
+				string sPName = dt.Rows[0][i] as string;
 				if (sPName != null && sPName.ToLower()==priceName.ToLower())
 				{
 					string desc =(netto)?"Netto":"Brutto";
@@ -483,7 +484,7 @@ namespace ZenleZa.GT.SmartDocs.SmartOffer
 					sb.Append(" inner join tw__Towar on tw_Id = tc_IdTowar ");
 					sb.AppendFormat(" where tw_Symbol = '{0}'", 
 						dataMan.ValidParam(selectedSymbol));
-					return (decimal)dataMan.ExecuteScalar(sb.ToString());
+					return (dataMan.ExecuteScalar(sb.ToString()) as decimal?) ?? 0;
 				}
 			}
 			return 0;

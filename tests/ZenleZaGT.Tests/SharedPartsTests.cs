@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 using System.IO;
 using System.Windows.Forms;
 using System.Xml;
@@ -24,10 +25,11 @@ namespace ZenleZaGT.Tests
 			Assert.Equal("tajne", cfg.pdmPassword);
 			Assert.Equal(Path.Combine(dir, "errors.xml"), cfg["/cfg/errorlog"]);
 			Assert.Null(cfg["/cfg/startup/errorlog"]);
-			Assert.Equal(@"Persist Security Info=False;Trusted_Connection=no;User Id=sa;Password=pa''ss\x;Initial Catalog=FirmaDemo;Data Source=localhost;", cfg.ConnectionString);
+			Assert.Equal(@"Persist Security Info=False;Trusted_Connection=no;User Id='sa';Password='pa''ss\x';Initial Catalog='FirmaDemo';Data Source='localhost';", cfg.ConnectionString);
+			Assert.Equal(@"pa'ss\x", new SqlConnectionStringBuilder(cfg.ConnectionString).Password);
 
 			cfg.windowsAuthentication = true;
-			Assert.Equal("Persist Security Info=False;Trusted_Connection=yes;;Initial Catalog=FirmaDemo;Data Source=localhost;", cfg.ConnectionString);
+			Assert.Equal("Persist Security Info=False;Trusted_Connection=yes;;Initial Catalog='FirmaDemo';Data Source='localhost';", cfg.ConnectionString);
 			cfg.pdmName = null;
 			Assert.Equal("Nie wszystkie wymagane dane zostały podane.", Assert.Throws<Exception>(() => cfg.ConnectionString).Message);
 		}

@@ -85,12 +85,14 @@ namespace ZenleZaGT.Tests
 
 				Env.Field<TextBox>(f, "pdmPassword").Text = "hurt";
 				Env.Field<Button>(f, "btOk").PerformClick();
+				if (f.DialogResult != DialogResult.OK)
+					f.Close();
 			});
 			SqlConnection cn = cfg.GetConnection();
 
 			Assert.Contains(Environment.MachineName, servers);
 			Assert.StartsWith("True|Login failed for user 'sa'.", sqlLogin);
-			Assert.Equal(new[] { "FirmaDemo", "Hurtownia", "FirmaDemo" }, companies);
+			Assert.Equal(new[] { "Firma Demo", "Hurtownia Łódź", "Firma Demo" }, companies);
 			Assert.Equal(new[] { "Nieprawidłowe hasło." }, status);
 			Assert.True(stayedOpen);
 			cn.Open();

@@ -27,12 +27,14 @@ namespace ZenleZaGT.Tests
 		public void J15_CustomerAndContactAreInserted()
 		{
 			Word w = Start();
+			string pane;
 			using (MessageBoxes boxes = new MessageBoxes())
 			{
 				w.Do("click 117");
 				Assert.Equal(new[] { "Nie wybrano kontrahenta." }, boxes.Texts);
+				pane = w.Do("click 103", "select 104 1", "pane");
 			}
-			string pane = w.Do("click 103", "select 104 1", "pane");
+			Assert.Contains("3. Kowalczyk i Syn (KOWALCZYK)", pane);
 			Assert.Contains("*2. Ewa Lis", pane);
 			w.Do("select 114 1");
 			Assert.Contains("117 BUTTON \"Wstaw\"", pane);
@@ -43,7 +45,16 @@ namespace ZenleZaGT.Tests
 			Assert.Equal("Marek Zieliński", w["//x:customer/x:contact/x:name"]);
 			Assert.StartsWith("Telefon: 601 ", w["//x:customer/x:contact/x:phone"]);
 
-			pane = w.Do("text 107 BUD", "pane");
+			// The symbol prefix follows the contractor filter, whatever the goods filter holds.
+			Env.WhenShown<TWFilterForm>(f => { Env.Field<ComboBox>(f, "cbGrupa").SelectedIndex = 1; Env.Field<Button>(f, "btOk").PerformClick(); });
+			Env.WhenShown<KHFilterForm>(f =>
+			{
+				Env.Field<CheckBox>(f, "chMiejscowosc").Checked = true;
+				Env.Field<TextBox>(f, "tbMiejscowosc").Text = "Krak";
+				f.DialogResult = DialogResult.OK;
+			});
+			using (new MessageBoxes())
+				pane = w.Do("click 202", "click 102", "text 107 BUD", "pane");
 			Assert.Contains("108 TEXTBOX \"Ulica:\" = \"ul. Wielicka 28\"", pane);
 			Assert.Contains("*1. Tomasz Wójcik", pane);
 		}
@@ -102,6 +113,11 @@ namespace ZenleZaGT.Tests
 				Assert.Equal("Ilość jednostek towaru wynosi 0,00. Kontynuować ?", boxes.Texts.Last());
 				Assert.Equal("", w["(//x:item)[1]//x:name"]);
 			}
+
+			// A price in a foreign currency is converted with that currency's latest rate.
+			Env.Server(@"Kowalski\hurt", "Hurtownia");
+			pane = new Word("SmartEstimate", "estimate.xml").Do("select 204 1", "select 211 10", "pane");
+			Assert.Contains("210 TEXTBOX \"Cena (PLN):\" = \"" + C(1.38m * 4.30m) + "\"", pane);
 		}
 
 		[Fact]

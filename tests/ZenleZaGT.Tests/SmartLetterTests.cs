@@ -27,6 +27,14 @@ namespace ZenleZaGT.Tests
 			Assert.Equal("22 628 10 11", w["//x:organization/x:fax"]);
 			Assert.Equal("www.firmademo.pl", w["//x:organization/x:www"]);
 			Assert.Equal("Zalogowany do systemu ZenleZa GT, Serwer: localhost,  Podmiot: FirmaDemo", w.Status);
+
+			// A cancelled sign-in leaves the letter with no templates.
+			Env.Server(@"Kowalski\zle");
+			Env.WhenShown<ZenleZa.GT.Configuration.LoginForm>(f => f.Close());
+			using (new MessageBoxes())
+				w = new Word("SmartLetter", "letter.xml");
+			Assert.Equal("Uruchamianie dokumentu anulowane.", w.Status);
+			Assert.DoesNotContain("  301 ", w.Do("pane"));
 		}
 
 		[Fact]
@@ -76,12 +84,13 @@ namespace ZenleZaGT.Tests
 		public void J12_ContractorIsListedSelectedAndInserted()
 		{
 			Word w = Start();
+			string pane;
 			using (MessageBoxes boxes = new MessageBoxes())
 			{
 				w.Do("click 211");
 				Assert.Equal(new[] { "Nie wybrano kontrahenta." }, boxes.Texts);
+				pane = w.Do("click 203", "pane");
 			}
-			string pane = w.Do("click 203", "pane");
 			Assert.Contains("1. Przedsiębiorstwo Handlowe ABC Sp. z o.o. (ABC)", pane);
 			Assert.Contains("3. Kowalczyk i Syn (KOWALCZYK)", pane);
 

@@ -58,6 +58,13 @@ namespace ZenleZaGT.Tests
 			Assert.Equal("5907000000017", w["//x:barcode"]);
 			Assert.Equal("", w["//x:fulldesc"]);
 			Assert.Null(w["//x:image/w:picture"]);
+
+			using (new MessageBoxes())
+				w.Do("text 101 MONTAZ", "click 103", "select 104 1", "click 105");
+			Assert.Equal("Montaż stolarki", w["//x:name"]);
+			Assert.Equal("", w["//x:sww"]);
+			Assert.Equal("", w["//x:url"]);
+			Assert.Equal("", w["//x:group"]);
 		}
 
 		[Fact]

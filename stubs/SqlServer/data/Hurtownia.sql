@@ -20,7 +20,7 @@ create table tw_Cena (tc_IdTowar int, tc_CenaNetto1 money, tc_CenaNetto2 money, 
 create table sl_Waluta (wl_Id int, wl_Symbol nvarchar(3), wl_LiczbaJednostek int);
 create table sl_WalutaKurs (wk_IdWaluty int, wk_Data datetime, wk_Zakup money, wk_Sprzedaz money, wk_Sredni money);
 insert into sysproperties values ('inspdm', 'true');
-insert into sysproperties values ('nazwa', 'Hurtownia');
+insert into sysproperties values ('nazwa', 'Hurtownia Łódź');
 insert into pd_Uzytkownik values (1, 'Jan', 'Kowalski', 'hurt');
 insert into pd_Uzytkownik values (2, 'Maria', 'Lewandowska', 'maria');
 insert into pd_UzytkUpraw values (1, 1);
