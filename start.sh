@@ -7,16 +7,16 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 case "${1:-}" in
-	SmartLetter) folder=006_ZenleZaGTSmartDocsSmartLetter/SmartLetter; doc=letter.xml ;;
-	SmartEstimate) folder=005_ZenleZaGTSmartDocsSmartEstimate/SmartEstimate; doc=estimate.xml ;;
-	SmartOffer) folder=007_ZenleZaGTSmartDocsSmartOffer/SmartOffer; doc=offer.xml ;;
+	SmartLetter) folder=ZenleZa.GT.SmartDocs.SmartLetter/SmartLetter; doc=letter.xml ;;
+	SmartEstimate) folder=ZenleZa.GT.SmartDocs.SmartEstimate/SmartEstimate; doc=estimate.xml ;;
+	SmartOffer) folder=ZenleZa.GT.SmartDocs.SmartOffer/SmartOffer; doc=offer.xml ;;
 	*) echo "usage: $0 SmartLetter|SmartEstimate|SmartOffer" >&2; exit 2 ;;
 esac
 dotnet build ZenleZaGT.sln -nologo -v q >&2
 stubs/SqlServer/start.sh >/dev/null
 key="$HOME/.mono/registry/CurrentUser/software/zenleza/zenleza gt/smartdocs"
 mkdir -p "$key"
-settings=$(pwd)/001_ZenleZaGTConfiguration
+settings=$(pwd)/ZenleZa.GT.Configuration
 printf '<values>\n<value name="Path" type="string">%s</value>\n</values>\n' \
 	"$(printf '%s' "$settings" | sed 's/&/\&amp;/g; s/</\&lt;/g')" >"$key/values.xml"
 work=$(mktemp -d)

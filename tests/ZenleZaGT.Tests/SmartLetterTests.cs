@@ -54,7 +54,7 @@ namespace ZenleZaGT.Tests
 		{
 			string folder = Path.Combine(Path.GetTempPath(), "zenleza-letter-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(folder);
-			foreach (string ddf in Directory.GetFiles(Path.Combine(Env.Root, "006_ZenleZaGTSmartDocsSmartLetter", "SmartLetter"), "*.ddf"))
+			foreach (string ddf in Directory.GetFiles(Path.Combine(Env.Root, "ZenleZa.GT.SmartDocs.SmartLetter", "SmartLetter"), "*.ddf"))
 				File.Copy(ddf, Path.Combine(folder, Path.GetFileName(ddf)));
 			File.WriteAllText(Path.Combine(folder, "zepsuty.ddf"), "<root><title>Zepsuty</title>");
 

@@ -17,7 +17,7 @@ namespace ZenleZaGT.Tests
 
 		public Word(string solution, string document, string folder = null)
 		{
-			string project = Directory.GetDirectories(Env.Root, "00?_ZenleZaGTSmartDocs" + solution).Single();
+			string project = Path.Combine(Env.Root, "ZenleZa.GT.SmartDocs." + solution);
 			folder = folder ?? Path.Combine(project, solution);
 			string doc = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xml");
 			File.Copy(Path.Combine(project, solution, document), doc);
