@@ -112,11 +112,11 @@ namespace ZenleZa.GT.Configuration
 
 				XmlElement item = null;
 
-				item = (XmlElement) startupData["sql_server"];
+				item = startupData["sql_server"];
 				if (item != null)
 					dbServerName = item.InnerText;
 
-				item = (XmlElement) startupData["auth_mode"];
+				item = startupData["auth_mode"];
 				if (item != null)
 					windowsAuthentication = item.InnerText.ToLower() == "windows";
 
@@ -124,7 +124,7 @@ namespace ZenleZa.GT.Configuration
 				// uses the process identity.
 				if (!windowsAuthentication)
 				{
-					item = (XmlElement) startupData["sql_login"];
+					item = startupData["sql_login"];
 					if (item != null)
 					{
 						// The "encrypted" attribute is required, and only the value "0" (plain
@@ -153,11 +153,11 @@ namespace ZenleZa.GT.Configuration
 					}
 				}
 
-				item = (XmlElement) startupData["database"];
+				item = startupData["database"];
 				if (item != null)
 					pdmName = item.InnerText;
 
-				item = (XmlElement) startupData["login"];
+				item = startupData["login"];
 				if (item != null)
 				{
 					XmlAttribute ptrAttr = item.Attributes["encrypted"];

@@ -40,7 +40,7 @@ namespace ZenleZa.GT.Errors
         {
           load.Load(LogFileName);
           // Null if the root element is not named errorlog, which makes AddExceptionInfo fail.
-          main = (XmlElement)load["errorlog"];
+          main = load["errorlog"];
         }
         catch(Exception)
         {

@@ -108,7 +108,7 @@ namespace ZenleZa.GT.SmartDocs.SmartEstimate
             // ignored, and the status bar is not touched.
             if (ApplicationName != "Word.Application.11")
                 return;
-            ((Word._Application)ActiveDoc.Application).StatusBar = "Pobieranie danych, proszę czekać...";
+            ActiveDoc.Application.StatusBar = "Pobieranie danych, proszę czekać...";
             try
             {
                 switch (ControlID)
@@ -215,7 +215,7 @@ namespace ZenleZa.GT.SmartDocs.SmartEstimate
                                     break;
                             }
 
-                            Word.Selection currentSel = ((Word._Application)contentRange.Application).Selection;
+                            Word.Selection currentSel = contentRange.Application.Selection;
                             //Maksymalnie ustawiamy sie na ostatni wiersz kosztorysu.
                             currentSel.Tables[1].Rows[currentSel.Tables[1].Rows.Count - 1].Select();
                             Word.Row NewRow = currentSel.Tables[1].Rows[currentSel.Tables[1].Rows.Count - 1];
@@ -336,7 +336,7 @@ namespace ZenleZa.GT.SmartDocs.SmartEstimate
                             }
                             Word.Range contentRange = (Word.Range)Target;
 
-                            Word.Selection currentSel = ((Word._Application)contentRange.Application).Selection;
+                            Word.Selection currentSel = contentRange.Application.Selection;
                             if (currentSel.Rows.Count == 1)
                             {
                                 Word.Row currentRow = currentSel.Rows[1];
@@ -402,7 +402,7 @@ namespace ZenleZa.GT.SmartDocs.SmartEstimate
                         {
                             Word.Range contentRange = (Word.Range)Target;
 
-                            Word.Selection currentSel = ((Word._Application)contentRange.Application).Selection;
+                            Word.Selection currentSel = contentRange.Application.Selection;
                             if (currentSel.Rows.Count == 1)
                             {
                                 Word.Row currentRow = currentSel.Rows[1];
@@ -470,7 +470,7 @@ namespace ZenleZa.GT.SmartDocs.SmartEstimate
                         }
                     default: break;
                 }
-                ((Word._Application)ActiveDoc.Application).StatusBar = "";
+                ActiveDoc.Application.StatusBar = "";
             }
             catch (Exception exc)
             {
@@ -480,7 +480,7 @@ namespace ZenleZa.GT.SmartDocs.SmartEstimate
 
         public void OnListOrComboSelectChange(int ControlID, object Target, int Selected, string Value)
         {
-            ((Word._Application)ActiveDoc.Application).StatusBar = "Pobieranie danych, proszę czekać...";
+            ActiveDoc.Application.StatusBar = "Pobieranie danych, proszę czekać...";
             try
             {
                 switch (ControlID)
@@ -531,7 +531,7 @@ namespace ZenleZa.GT.SmartDocs.SmartEstimate
                         }
                     default: break;
                 }
-                ((Word._Application)ActiveDoc.Application).StatusBar = "";
+                ActiveDoc.Application.StatusBar = "";
             }
             catch (Exception exc)
             {
@@ -551,7 +551,7 @@ namespace ZenleZa.GT.SmartDocs.SmartEstimate
 
         public void OnTextboxContentChange(int ControlID, object Target, string Value)
         {
-            ((Word._Application)ActiveDoc.Application).StatusBar = "Pobieranie danych, proszę czekać...";
+            ActiveDoc.Application.StatusBar = "Pobieranie danych, proszę czekać...";
             try
             {
                 switch (ControlID)
@@ -684,7 +684,7 @@ namespace ZenleZa.GT.SmartDocs.SmartEstimate
                         }
                     default: break;
                 }
-                ((Word._Application)ActiveDoc.Application).StatusBar = "";
+                ActiveDoc.Application.StatusBar = "";
             }
             catch (Exception exc)
             {
@@ -1092,7 +1092,7 @@ namespace ZenleZa.GT.SmartDocs.SmartEstimate
         public void SmartDocInitialize(string ApplicationName, object Document, string SolutionPath, string SolutionRegKeyRoot)
         {
             base.SmartDocInitialize(ApplicationName, Document, SolutionPath, SolutionRegKeyRoot);
-            ((Word._Application)ActiveDoc.Application).StatusBar = "Uruchamianie programu, proszę czekać...";
+            ActiveDoc.Application.StatusBar = "Uruchamianie programu, proszę czekać...";
             // Errors are logged to a file only when the configuration gives a path. The class
             // itself is always added as a publisher.
             string logFile = cfgMan["/cfg/smartestimate/errorlog"];
@@ -1103,7 +1103,7 @@ namespace ZenleZa.GT.SmartDocs.SmartEstimate
             twDlg = new TWFilterForm(this);
             try
             {
-                ((Word._Application)ActiveDoc.Application).StatusBar = "Logowanie do systemu ZenleZa GT, proszę czekać...";
+                ActiveDoc.Application.StatusBar = "Logowanie do systemu ZenleZa GT, proszę czekać...";
                 // These rights are required before the connection is opened, so they must be set
                 // first.
                 int[] rights = new int[] { 1 /*Odczyt kontrahenta*/, 
@@ -1120,7 +1120,7 @@ namespace ZenleZa.GT.SmartDocs.SmartEstimate
                 ZenlezaValue2Doc("createdby", documentCreator);
                 StringBuilder sb0 = new StringBuilder();
                 sb0.AppendFormat("Zalogowany do systemu ZenleZa GT, Serwer: {0},  Podmiot: {1}", cfgMan.dbServerName, cfgMan.pdmName);
-                ((Word._Application)ActiveDoc.Application).StatusBar = sb0.ToString();
+                ActiveDoc.Application.StatusBar = sb0.ToString();
             }
             catch (Exception exc)
             {

@@ -61,11 +61,11 @@ namespace ZenleZa.GT.SmartDocs.SmartOffer
 					case SHALL_BTWSTAW:
 						if (selectedSymbol == null || selectedSymbol.Trim().Length==0)
 						{
-							((Word._Document)ActiveDoc).Application.StatusBar = "Nie wybrano towaru!";
+							ActiveDoc.Application.StatusBar = "Nie wybrano towaru!";
 							return;
 						}
 						FillDocument();
-						((Word._Document)ActiveDoc).SmartDocument.RefreshPane();
+						ActiveDoc.SmartDocument.RefreshPane();
 						break;
 					case SHALL_BTFILTER:
 						if (twDlg.ShowDialog() == DialogResult.OK)
@@ -73,12 +73,12 @@ namespace ZenleZa.GT.SmartDocs.SmartOffer
 							selectedSymbol = null;
 							selectedItem   = -1;
 							doNotFillList  = false;
-							((Word._Document)ActiveDoc).SmartDocument.RefreshPane();
+							ActiveDoc.SmartDocument.RefreshPane();
 						}
 						break;
 					case SHALL_SYMBOLOK:
 						doNotFillList=false;
-						((Word._Document)ActiveDoc).SmartDocument.RefreshPane();
+						ActiveDoc.SmartDocument.RefreshPane();
 						break;
 				}
 			}
@@ -164,7 +164,7 @@ namespace ZenleZa.GT.SmartDocs.SmartOffer
 									selectedSymbol.Length - p - 2);
 							}
 						}
-						((Word._Document)ActiveDoc).SmartDocument.RefreshPane();
+						ActiveDoc.SmartDocument.RefreshPane();
 						break;
 				} //switch
 			}// try
@@ -287,7 +287,7 @@ namespace ZenleZa.GT.SmartDocs.SmartOffer
 
 			try
 			{
-				((Word._Document)ActiveDoc).Application.StatusBar = 
+				ActiveDoc.Application.StatusBar = 
 					"Logowanie do systemu ZenleZa GT, proszę czekać...";
 				int[] rights= new int[] { 
 					(int)Consts.RightsGT.AtWybRaportu, 
@@ -346,7 +346,7 @@ namespace ZenleZa.GT.SmartDocs.SmartOffer
 			#region price
 			StringBuilder sb2 = new StringBuilder();
 			sb2.AppendFormat("xmlns:x=\"{0}\"", NAMESPACE);
-			Word.XMLNodes nodes = ((Word._Document)ActiveDoc).SelectNodes("//x:price",
+			Word.XMLNodes nodes = ActiveDoc.SelectNodes("//x:price",
 				sb2.ToString(), false);
 			for(int i=1; i<=nodes.Count; i++)
 			{
@@ -371,18 +371,18 @@ namespace ZenleZa.GT.SmartDocs.SmartOffer
 
 			#region fulldesc
 			string tempPath = null;
-			Word.XMLNode fulldescNode = FindNode(((Word._Document)ActiveDoc).XMLNodes,"fulldesc");
+			Word.XMLNode fulldescNode = FindNode(ActiveDoc.XMLNodes,"fulldesc");
 			if (fulldescNode != null)
 			{
 				try
 				{
 					object missing = Type.Missing;
 					fulldescNode.Range.Select();
-					((Word._Document)ActiveDoc).Application.Selection.Delete(ref missing, 
+					ActiveDoc.Application.Selection.Delete(ref missing, 
 						                                                ref missing);
-					if (FindNode(((Word._Document)ActiveDoc).XMLNodes,"fulldesc") == null)
+					if (FindNode(ActiveDoc.XMLNodes,"fulldesc") == null)
 					{
-						fulldescNode = ((Word._Document)ActiveDoc).Application.Selection.XMLNodes.Add(
+						fulldescNode = ActiveDoc.Application.Selection.XMLNodes.Add(
 							"fulldesc", NAMESPACE, ref missing);
 					}
 					sb = new StringBuilder();
@@ -399,8 +399,8 @@ namespace ZenleZa.GT.SmartDocs.SmartOffer
 					fulldescNode.Range.Select();
 
 					object missingConvRule = Type.Missing;
-					object oFalse =(object) false;
-					((Word._Document)ActiveDoc).Application.Selection.
+					object oFalse = false;
+					ActiveDoc.Application.Selection.
 						InsertFile(tempPath, ref missingConvRule, ref oFalse,
 						ref oFalse, ref oFalse);
 					File.Delete(tempPath);
@@ -421,7 +421,7 @@ namespace ZenleZa.GT.SmartDocs.SmartOffer
 
 			#region image
 			Word.XMLNode imageNode = 
-				FindNode(((Word._Document)ActiveDoc).XMLNodes,
+				FindNode(ActiveDoc.XMLNodes,
 				"image");
 			if (imageNode != null)
 			{
@@ -429,11 +429,11 @@ namespace ZenleZa.GT.SmartDocs.SmartOffer
 				{
 					object missing = Type.Missing;
 					imageNode.Range.Select();
-					((Word._Document)ActiveDoc).Application.Selection.Delete(ref missing, 
+					ActiveDoc.Application.Selection.Delete(ref missing, 
 						                                                ref missing);
-					if (FindNode(((Word._Document)ActiveDoc).XMLNodes,"image") == null)
+					if (FindNode(ActiveDoc.XMLNodes,"image") == null)
 					{
-						imageNode = ((Word._Document)ActiveDoc).Application.Selection.XMLNodes.Add(
+						imageNode = ActiveDoc.Application.Selection.XMLNodes.Add(
 							"image", NAMESPACE, ref missing);
 					}
 
@@ -454,7 +454,7 @@ namespace ZenleZa.GT.SmartDocs.SmartOffer
 					object oLinkToFile = false;
 					object oSaveWithDocument = true;
 					object range = imageNode.Range;
-					((Word._Document)ActiveDoc).InlineShapes.AddPicture(tempPath,
+					ActiveDoc.InlineShapes.AddPicture(tempPath,
 						ref oLinkToFile, ref oSaveWithDocument, ref range);
 					File.Delete(tempPath);
 				}

@@ -200,7 +200,7 @@ namespace ZenleZa.GT.SmartDocs
 			{
 				// This query fixes the column order: index 0 is the id and index 1 is the name.
 				// The placeholder row below depends on that order.
-				DataTable dt=(parent.DataMan.FillDataTable("select grt_Id,grt_Nazwa from dbo.sl_GrupaTw order by grt_Nazwa"));
+				DataTable dt=parent.DataMan.FillDataTable("select grt_Id,grt_Nazwa from dbo.sl_GrupaTw order by grt_Nazwa");
 				DataRow dw=dt.NewRow();
 				// The id -1 marks "<Dowolna>" (any group), and Where skips it. Inserting at
 				// position 0 keeps it first, so selectedGroup 0 means any group.

@@ -461,7 +461,7 @@ namespace ZenleZa.GT.SmartDocs
 				InitXmlDesc();
 				// This has to run after InitXmlDesc, because it reads the root of the loaded
 				// description.
-				NAMESPACE = ((XmlNode)xmlDesc.DocumentElement.Attributes["namespace"]).Value;
+				NAMESPACE = xmlDesc.DocumentElement.Attributes["namespace"].Value;
 			}
 			catch(Exception exc)
 			{

@@ -15,14 +15,8 @@ namespace Microsoft.Office.Interop.Word
 	public enum WdFieldType { wdFieldFormula }
 	public enum WdCollapseDirection { wdCollapseStart }
 
-	public interface _Application
-	{
-		string StatusBar { get; set; }
-		Selection Selection { get; }
-	}
-
 	/// <summary>Keeps the last status bar text and the selection.</summary>
-	public class Application : _Application
+	public class Application
 	{
 		public string StatusBar { get; set; }
 		public Selection Selection { get; internal set; }
@@ -35,16 +29,7 @@ namespace Microsoft.Office.Interop.Word
 		public void RefreshPane() { PaneRefreshRequested?.Invoke(this, EventArgs.Empty); }
 	}
 
-	public interface _Document
-	{
-		Application Application { get; }
-		SmartDocument SmartDocument { get; }
-		XMLNodes XMLNodes { get; }
-		InlineShapes InlineShapes { get; }
-		XMLNodes SelectNodes(string XPath, string PrefixMapping, bool FastSearchSkippingTextNodes);
-	}
-
-	public class Document : _Document
+	public class Document
 	{
 		public const string LayoutNS = "urn:zenleza-gt:word-standin";
 		public readonly XmlDocument Xml = new XmlDocument();
