@@ -10,21 +10,21 @@ using ZenleZa.GT.Errors;
 using ZenleZa.GT.DataAccess;
 namespace ZenleZa.GT.SmartDocs.SmartLetter {
 	///<summary>
-	///Klasa udostêpniaj¹ca funkcje Smart Tag obs³uguj¹ce spersonalizowane pisma w programie Microsoft Word.
-	///Klasa udostêpnia implementacjê interfejsu ISmartDocument (IDispatNamespace).
+	///Klasa udostępniająca funkcje Smart Tag obsługujące spersonalizowane pisma w programie Microsoft Word.
+	///Klasa udostępnia implementację interfejsu ISmartDocument (IDispatNamespace).
 	///</summary>
 	public class Actions : WordSmartDocBase, Microsoft.Office.Interop.SmartTag.ISmartDocument {
-		#region Sta³e zwi¹zane z rejestracj¹ prezentowanych w programie Microsoft Word formantów.
+		#region Stałe związane z rejestracją prezentowanych w programie Microsoft Word formantów.
 		/// <summary>
-		/// SHPODMIOT - grupa formantów zwi¹zanych z podmiotem.
+		/// SHPODMIOT - grupa formantów związanych z podmiotem.
 		/// </summary>
 		private const int SHPODMIOT_ID = 1;
 		/// <summary>
-		/// SHKONTRAHENT - grupa formantów zwi¹zanych z kontrahentami.
+		/// SHKONTRAHENT - grupa formantów związanych z kontrahentami.
 		/// </summary>
 		private const int SHKONTRAHENT_ID = 2;
 		/// <summary>
-		/// SHZAWARTOSC - formanty wstawiania treœci.
+		/// SHZAWARTOSC - formanty wstawiania treści.
 		/// </summary>
 		private const int SHZAWARTOSC_ID = 3;
 		private string SHZAWARTOSC = null;
@@ -51,11 +51,11 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 		/// </summary>
 		private const int SHPODMIOT_KODPOCZTOWY = 105;
 		/// <summary>
-		/// SHPODMIOT_MIEJSCOWOSC - miejscowoœæ podmiotu.
+		/// SHPODMIOT_MIEJSCOWOSC - miejscowość podmiotu.
 		/// </summary>
 		private const int SHPODMIOT_MIEJSCOWOSC = 106;
 		/// <summary>
-		/// SHPODMIOT_PANSTWO - panstwo, w którym podmiot ma siedzibê.
+		/// SHPODMIOT_PANSTWO - panstwo, w którym podmiot ma siedzibę.
 		/// </summary>
 		private const int SHPODMIOT_PANSTWO = 107;
 		/// <summary>
@@ -79,11 +79,11 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 		/// </summary>
 		private const int SHPODMIOT_BTWSTAW = 112;
 		/// <summary>
-		/// SHPODMIOT_SEP1 - pozioma linia oddzielaj¹ca.
+		/// SHPODMIOT_SEP1 - pozioma linia oddzielająca.
 		/// </summary>
 		private const int SHPODMIOT_SEP1 = 113;
 		/// <summary>
-		/// SHPODMIOT_POMOC - uaktywnia stronê pomocy w przegl¹darce dla formantów z grupy SHPODMIOT.
+		/// SHPODMIOT_POMOC - uaktywnia stronę pomocy w przeglądarce dla formantów z grupy SHPODMIOT.
 		/// </summary>
 		private const int SHPODMIOT_POMOC = 114;
 		/// <summary>
@@ -95,19 +95,19 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 		/// </summary>
 		private const int SHKONTRAHENT_FILTR = 202;
 		/// <summary>
-		/// SHKONTRAHENT_NAZWAOK - przycisk uaktywniaj¹cy filtrowanie kontrahenta.
+		/// SHKONTRAHENT_NAZWAOK - przycisk uaktywniający filtrowanie kontrahenta.
 		/// </summary>
 		private const int SHKONTRAHENT_NAZWAOK = 203;
 		/// <summary>
-		/// SHKONTRAHENT_SELEKCJA - lista kontrahentów znajduj¹cych siê za wstawk¹ SHKONTRAHENT_NAZWA
+		/// SHKONTRAHENT_SELEKCJA - lista kontrahentów znajdujących się za wstawką SHKONTRAHENT_NAZWA
 		/// </summary>
 		private const int SHKONTRAHENT_SELEKCJA = 204;
 		/// <summary>
-		/// SHKONTRAHENT_SEP1 - pozioma linia oddzielaj¹ca.
+		/// SHKONTRAHENT_SEP1 - pozioma linia oddzielająca.
 		/// </summary>
 		private const int SHKONTRAHENT_SEP1 = 205;
 		/// <summary>
-		/// SHKONTRAHENT_NAZWAPELNA - pe³na nazwa kontrahenta.
+		/// SHKONTRAHENT_NAZWAPELNA - pełna nazwa kontrahenta.
 		/// </summary>
 		private const int SHKONTRAHENT_NAZWAPELNA = 206;
 		/// <summary>
@@ -119,11 +119,11 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 		/// </summary>
 		private const int SHKONTRAHENT_KODPOCZTOWY = 208;
 		/// <summary>
-		/// SHKONTRAHENT_MIEJSCOWOSC - miejscowoœæ kontrahenta.
+		/// SHKONTRAHENT_MIEJSCOWOSC - miejscowość kontrahenta.
 		/// </summary>
 		private const int SHKONTRAHENT_MIEJSCOWOSC = 209;
 		/// <summary>
-		/// SHKONTRAHENT_PANSTWO - panstwo, w którym kontrahent ma siedzibê.
+		/// SHKONTRAHENT_PANSTWO - panstwo, w którym kontrahent ma siedzibę.
 		/// </summary>
 		private const int SHKONTRAHENT_PANSTWO = 210;
 		/// <summary>
@@ -131,11 +131,11 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 		/// </summary>
 		private const int SHKONTRAHENT_BTWSTAW = 211;
 		/// <summary>
-		/// SHKONTRAHENT_SEP2 - pozioma linia oddzielaj¹ca.
+		/// SHKONTRAHENT_SEP2 - pozioma linia oddzielająca.
 		/// </summary>
 		private const int SHKONTRAHENT_SEP2 = 212;
 		/// <summary>
-		/// SHKONTRAHENT_POMOC - uaktywnia stronê pomocy w przegl¹darce dla formantów z grupy SHKONTRAHENT.
+		/// SHKONTRAHENT_POMOC - uaktywnia stronę pomocy w przeglądarce dla formantów z grupy SHKONTRAHENT.
 		/// </summary>
 		private const int SHKONTRAHENT_POMOC = 213;
 		#endregion
@@ -148,25 +148,25 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 
 		DocFragmentCollection docTemp;
 		/// <summary>
-		/// Metoda inicjalizuje definicjê formantów na podstawie zasobu XML.
+		/// Metoda inicjalizuje definicję formantów na podstawie zasobu XML.
 		/// </summary>
 		protected override void InitXmlDesc() {
 			System.Reflection.Assembly _assembly;
-			//wczytanie zasobu z definicj¹ formantów
+			//wczytanie zasobu z definicją formantów
 			_assembly = System.Reflection.Assembly.GetExecutingAssembly();
 			using (System.IO.Stream stream = _assembly.GetManifestResourceStream("ZenleZa.GT.SmartDocs.SmartLetter.SmartLetterDef.xml"))
-				//ustawienie zasobu XML jako Ÿród³a formantów
+				//ustawienie zasobu XML jako źródła formantów
 				xmlDesc.Load(stream);
 		}
 		/// <summary>
 		/// Funkcja udostepnia nazwy formantów, tak by moga byc wyswietlone w panelu Smart Tag.
 		/// </summary>
 		/// <param name="ControlID">ID Formantu.</param>
-		/// <param name="ApplicationName">Aplikacja wywo³uj¹ca.</param>
-		/// <param name="LocaleID">Locale ID wywo³uj¹cej aplikacji.</param>
-		/// <param name="Text">Tekst s³owa, z którym zwi¹zana jest aplikacja Smart Tag.</param>
-		/// <param name="Xml">Dane XML dla s³ówa, z którym zwi¹zana jest aplikacja Smart Tag (Document Data).</param>
-		/// <param name="Target">Obiekt, zwi¹zany z aplikacj¹ Smart Tag.</param>
+		/// <param name="ApplicationName">Aplikacja wywołująca.</param>
+		/// <param name="LocaleID">Locale ID wywołującej aplikacji.</param>
+		/// <param name="Text">Tekst słowa, z którym związana jest aplikacja Smart Tag.</param>
+		/// <param name="Xml">Dane XML dla słówa, z którym związana jest aplikacja Smart Tag (Document Data).</param>
+		/// <param name="Target">Obiekt, związany z aplikacją Smart Tag.</param>
 		/// <returns>Nazwy dla formantów w panelu Smart Tag.</returns>
 		public string get_ControlCaptionFromID(int ControlID, string ApplicationName, int LocaleID, string Text, string Xml, object Target) {
 			if (ControlID < firstTemplateID)
@@ -179,10 +179,10 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 		}
 
 		/// <summary>
-		/// Funkcja udostepnia iloœæ wszystkich formantów w sekcji, tak by na ich podstawie mo¿na by³o skonstruowaæ panel Smart Tag.
+		/// Funkcja udostepnia ilość wszystkich formantów w sekcji, tak by na ich podstawie można było skonstruować panel Smart Tag.
 		/// </summary>
 		/// <param name="SmartDocName">Nazwa sekcji smart tag w Dispatch Namespace.</param>
-		/// <returns>Iloœæ formantów w panelu Smart Tag dla danej sekcji.</returns>
+		/// <returns>Ilość formantów w panelu Smart Tag dla danej sekcji.</returns>
 		public int get_ControlCount(string SmartDocName) {
 			if (SmartDocName == SHZAWARTOSC)
 				return docTemp == null ? 0 : docTemp.Length;
@@ -192,7 +192,7 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 		/// <summary>
 		/// Funkcja udostepnia nazwy formantów dla panelu Smart Tag.
 		/// </summary>
-		/// <param name="ControlID">ID wstawki, z którego nale¿y pobraæ nazwê.</param>
+		/// <param name="ControlID">ID wstawki, z którego należy pobrać nazwę.</param>
 		/// <returns>Nazwa formantu dla panelu Smart Tag.</returns>
 		public string get_ControlNameFromID(int ControlID) {
 			if ((ControlID >= firstTemplateID) && (ControlID <= lastTemplateID))
@@ -204,8 +204,8 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 		/// Funkcja udostepnia typy formantów z zarejestrowanego instrumentu Dispatch Namespace.
 		/// </summary>
 		/// <param name="ControlID">ID formantu.</param>
-		/// <param name="ApplicationName">Aplikacja wywo³uj¹ca.</param>
-		/// <param name="Locale">Locale ID wywo³uj¹cej aplikacji.</param>
+		/// <param name="ApplicationName">Aplikacja wywołująca.</param>
+		/// <param name="Locale">Locale ID wywołującej aplikacji.</param>
 		/// <returns>Typ wskazanego formantu.</returns>
 		public C_TYPE get_ControlTypeFromID(int ControlID, string ApplicationName, int Locale) {
 			if ((ControlID >= firstTemplateID) && (ControlID <= lastTemplateID))
@@ -215,14 +215,14 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 		}
 
 		/// <summary>
-		/// Funkcja jest wykonywana w momencie klikniêcia przycisku Smart Tag.
+		/// Funkcja jest wykonywana w momencie kliknięcia przycisku Smart Tag.
 		/// </summary>
 		/// <param name="ControlID">ID Formantu.</param>
-		/// <param name="ApplicationName">Aplikacja wywo³uj¹ca.</param>
-		/// <param name="Target">Obiekt, zwi¹zany z klikniêtym Smart Tagiem (np. aktualny dokument).</param>
-		/// <param name="Text">Tekst s³owa, z którym zwi¹zana jest aplikacja Smart Tag.</param>
-		/// <param name="Xml">Dane XML dla s³ówa, z którym zwi¹zana jest aplikacja Smart Tag (Document Data).</param>
-		/// <param name="LocaleID">Locale ID wywo³uj¹cej aplikacji.</param>
+		/// <param name="ApplicationName">Aplikacja wywołująca.</param>
+		/// <param name="Target">Obiekt, związany z klikniętym Smart Tagiem (np. aktualny dokument).</param>
+		/// <param name="Text">Tekst słowa, z którym związana jest aplikacja Smart Tag.</param>
+		/// <param name="Xml">Dane XML dla słówa, z którym związana jest aplikacja Smart Tag (Document Data).</param>
+		/// <param name="LocaleID">Locale ID wywołującej aplikacji.</param>
 		public void InvokeControl(int ControlID, string ApplicationName, object Target, string Text, string Xml, int LocaleID)
 		{
 			try
@@ -230,15 +230,15 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 				switch (ControlID)
 				{
 					case SHKONTRAHENT_NAZWAOK:
-						//rozpoczêcie nowego filtrowania kontrahentów
+						//rozpoczęcie nowego filtrowania kontrahentów
 						selectedKH = -1;
 						khDT = null;
 						doNotFillList = false;
-						// odœwie¿anie panelu
+						// odświeżanie panelu
 						ActiveDoc.SmartDocument.RefreshPane();
 						break;
 					case SHPODMIOT_BTWSTAW:
-						// ³adowanie danych o podmiocie do formantów smart tag
+						// ładowanie danych o podmiocie do formantów smart tag
 						FillPdmData(false);
 						break;
 					case SHKONTRAHENT_BTWSTAW:
@@ -256,11 +256,11 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 						// uruchomienie dialogu zaawansowanego filtrowania
 						if (khDlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
 						{
-							// zerowanie wszystkich wartoœci, ktore by³y przefiltrowane
+							// zerowanie wszystkich wartości, ktore były przefiltrowane
 							selectedKH = -1;
 							khDT = null;
 							doNotFillList = false;
-							// odœwie¿anie panelu
+							// odświeżanie panelu
 							ActiveDoc.SmartDocument.RefreshPane();
 						}
 						break;
@@ -277,12 +277,12 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 			}
 		}
 		/// <summary>
-		/// Funkcja wykonuje obs³ugê zmiany wybranego elementu na liœcie, lub kombo.
+		/// Funkcja wykonuje obsługę zmiany wybranego elementu na liście, lub kombo.
 		/// </summary>
 		/// <param name="ControlID">ID Formantu.</param>
-		/// <param name="Target">Obiekt, zwi¹zany z klikniêtym Smart Tagiem (np. aktualny dokument).</param>
+		/// <param name="Target">Obiekt, związany z klikniętym Smart Tagiem (np. aktualny dokument).</param>
 		/// <param name="Selected">Numer wybranego elementu.</param>
-		/// <param name="Value">Wartoœæ wybranego elementu.</param>
+		/// <param name="Value">Wartość wybranego elementu.</param>
 		public void OnListOrComboSelectChange(int ControlID, object Target, int Selected, string Value)
 		{
 			try
@@ -292,9 +292,9 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 					case SHKONTRAHENT_SELEKCJA:
 						if (Value == "*** Wciśnij \"Pokaż listę\".***")
 							return;
-						// zapamiêtywanie zaznaczonego kontrahenta
+						// zapamiętywanie zaznaczonego kontrahenta
 						selectedKH = Selected;
-						// odczyt id kontrahenta z drugiego od ty³u elementu
+						// odczyt id kontrahenta z drugiego od tyłu elementu
 						string khid = Value;
 						int i = khid.LastIndexOf('(');
 						khid = khid.Substring(i + 1, khid.Length - i - 2);
@@ -308,7 +308,7 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 						sql.AppendFormat(" where adr_TypAdresu = 1 and kh_Symbol = '{0}'", dataMan.ValidParam(khid));
 						khDT = dataMan.FillDataTable(sql.ToString());
 
-						// odœwie¿anie panelu
+						// odświeżanie panelu
 						ActiveDoc.SmartDocument.RefreshPane();
 						break;
 				}
@@ -320,11 +320,11 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 		}
 
 		/// <summary>
-		/// Funkcja wykonuje obs³ugê zmiany wartoœci w polu tekstowym.
+		/// Funkcja wykonuje obsługę zmiany wartości w polu tekstowym.
 		/// </summary>
 		/// <param name="ControlID">ID Formantu.</param>
-		/// <param name="Target">Obiekt, zwi¹zany z klikniêtym Smart Tagiem (np. aktualny dokument).</param>
-		/// <param name="Value">Wartoœæ wpisana w pole tekstowe.</param>
+		/// <param name="Target">Obiekt, związany z klikniętym Smart Tagiem (np. aktualny dokument).</param>
+		/// <param name="Value">Wartość wpisana w pole tekstowe.</param>
 		public void OnTextboxContentChange(int ControlID, object Target, string Value)
 		{
 			switch (ControlID)
@@ -399,23 +399,23 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 				case SHKONTRAHENT_NAZWA:
 					//zerowanie filtrowania
 					doNotFillList = false;
-					// wartoœæ, po której nale¿y przefiltrowaæ kontrahentów
+					// wartość, po której należy przefiltrować kontrahentów
 					khPattern = Value;
 					break;
 			}
 		}
 
 		/// <summary>
-		/// Funkcja dostarczaj¹ca wartoœci wyœwietlane w polu tekstowym.
+		/// Funkcja dostarczająca wartości wyświetlane w polu tekstowym.
 		/// </summary>
 		/// <param name="ControlID">ID Formantu.</param>
-		/// <param name="ApplicationName">Aplikacja wywo³uj¹ca.</param>
-		/// <param name="LocaleID">Locale ID wywo³uj¹cej aplikacji.</param>
-		/// <param name="Text">Tekst s³owa, z którym zwi¹zana jest aplikacja Smart Tag.</param>
-		/// <param name="Xml">Dane XML dla s³ówa, z którym zwi¹zana jest aplikacja Smart Tag (Document Data).</param>
-		/// <param name="Target">Obiekt, zwi¹zany z klikniêtym Smart Tagiem (np. aktualny dokument).</param>
-		/// <param name="Props">Interfejs w³aœciwoœci SmartTag.</param>
-		/// <param name="Value">Wartoœci wyswietlane w polu tekstowym.</param>
+		/// <param name="ApplicationName">Aplikacja wywołująca.</param>
+		/// <param name="LocaleID">Locale ID wywołującej aplikacji.</param>
+		/// <param name="Text">Tekst słowa, z którym związana jest aplikacja Smart Tag.</param>
+		/// <param name="Xml">Dane XML dla słówa, z którym związana jest aplikacja Smart Tag (Document Data).</param>
+		/// <param name="Target">Obiekt, związany z klikniętym Smart Tagiem (np. aktualny dokument).</param>
+		/// <param name="Props">Interfejs właściwości SmartTag.</param>
+		/// <param name="Value">Wartości wyswietlane w polu tekstowym.</param>
 		public void PopulateTextboxContent(int ControlID, string ApplicationName, int LocaleID, string Text, string Xml, object Target, ISmartDocProperties Props, ref string Value) {
 			switch (ControlID) {
 				// podmiot
@@ -423,7 +423,7 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 					if (pdmDT != null) {
 						Value = (string)pdmDT.Rows[0][0];
 						if (Value.Length == 0)
-							Value = (string)pdmDT.Rows[0][1]; // nazwaPelna jest pusta wiêc zapisujê w niej nazwê
+							Value = (string)pdmDT.Rows[0][1]; // nazwaPelna jest pusta więc zapisuję w niej nazwę
 					}
 					break;
 				case SHPODMIOT_NIP:
@@ -472,7 +472,7 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 						if (!khDT.Rows[0].IsNull(4))
 							Value = (string)khDT.Rows[0][4];
 						if (Value.Length == 0)
-							Value = (string)khDT.Rows[0][5]; // nazwaPelna jest pusta wiêc zapisujê w niej nazwê
+							Value = (string)khDT.Rows[0][5]; // nazwaPelna jest pusta więc zapisuję w niej nazwę
 					}
 					break;
 				case SHKONTRAHENT_ADRES:
@@ -493,7 +493,7 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 					break;
 				// kontrahent
 				case SHKONTRAHENT_NAZWA:
-					// jeœli nie mamy wartoœci w filtrze kontrahenta to wartoœci¹ ma byæ domyœlny "*"
+					// jeśli nie mamy wartości w filtrze kontrahenta to wartością ma być domyślny "*"
 					if (khPattern == null || khPattern.Trim().Length == 0)
 						khPattern = "*";
 					Value = khPattern;
@@ -505,13 +505,13 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 		/// Funkcja wykonywana na rzecz wstawki szablonu
 		/// </summary>
 		/// <param name="ControlID">UniqueID instrumentu Dispatch Namespace</param>
-		/// <param name="ApplicationName">Aplikacja wywo³uj¹ca</param>
-		/// <param name="LocaleID">Locale ID aplikacji wywo³uj¹cej</param>
-		/// <param name="Text">Tekst s³owa, na podstawie którego zwrócono w³aœciwoœæ Smart Tag</param>
-		/// <param name="Xml">Dane XML dla s³ówa, na podstawie którego zwrócono w³aœciwoœæ Smart Tag (Document Data).<para>Zawartoœæ elementu Data dokumentu XML Actions:</para><para><code>&lt;Document CompareText="0"&gt;...&lt;/Document&gt;</code></para> 
+		/// <param name="ApplicationName">Aplikacja wywołująca</param>
+		/// <param name="LocaleID">Locale ID aplikacji wywołującej</param>
+		/// <param name="Text">Tekst słowa, na podstawie którego zwrócono właściwość Smart Tag</param>
+		/// <param name="Xml">Dane XML dla słówa, na podstawie którego zwrócono właściwość Smart Tag (Document Data).<para>Zawartość elementu Data dokumentu XML Actions:</para><para><code>&lt;Document CompareText="0"&gt;...&lt;/Document&gt;</code></para> 
 		/// </param>
-		/// <param name="Target">Obiekt zwi¹zany z aplikacj¹ (np. aktualny dokument)</param>
-		/// <param name="Props">Interfejs w³aœciwoœci ISmartDocProperties</param>
+		/// <param name="Target">Obiekt związany z aplikacją (np. aktualny dokument)</param>
+		/// <param name="Props">Interfejs właściwości ISmartDocProperties</param>
 		/// <param name="DocumentFragment">XML fragment dokumentu</param>
 		public void PopulateDocumentFragment(int ControlID, string ApplicationName, int LocaleID, string Text, string Xml, object Target, ISmartDocProperties Props, ref string DocumentFragment) {
 			if ((ControlID >= firstTemplateID) && (ControlID <= lastTemplateID))
@@ -519,20 +519,20 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 		}
 
 		/// <summary>
-		/// Funkcja dok³adaj¹ca treœci do dynamicznego formantu ListBox lub Combobox.
-		/// Funkcja wywo³ywana jest w wyniku ponownego wywo³ania panelu Smart Tag
+		/// Funkcja dokładająca treści do dynamicznego formantu ListBox lub Combobox.
+		/// Funkcja wywoływana jest w wyniku ponownego wywołania panelu Smart Tag
 		/// </summary>
 		/// <param name="ControlID">ID Formantu.</param>
-		/// <param name="ApplicationName">Aplikacja wywo³uj¹ca.</param>
-		/// <param name="LocaleID">Locale ID wywo³uj¹cej aplikacji.</param>
-		/// <param name="Text">Tekst s³owa, z którym zwi¹zana jest aplikacja Smart Tag.</param>
-		/// <param name="Xml">Dane XML dla s³ówa, na podstawie którego zwrócono w³aœciwoœæ Smart Tag (Document Data).<para>Zawartoœæ elementu Data dokumentu XML Actions:</para><para><code>&lt;Document CompareText="0"&gt;...&lt;/Document&gt;</code></para> 
+		/// <param name="ApplicationName">Aplikacja wywołująca.</param>
+		/// <param name="LocaleID">Locale ID wywołującej aplikacji.</param>
+		/// <param name="Text">Tekst słowa, z którym związana jest aplikacja Smart Tag.</param>
+		/// <param name="Xml">Dane XML dla słówa, na podstawie którego zwrócono właściwość Smart Tag (Document Data).<para>Zawartość elementu Data dokumentu XML Actions:</para><para><code>&lt;Document CompareText="0"&gt;...&lt;/Document&gt;</code></para> 
 		/// </param>
-		/// <param name="Target">Obiekt, zwi¹zany z aplikacj¹ Smart Tag (np. aktualny dokument).</param>
-		/// <param name="Props">Interfejs w³aœciwoœci SmartTag.</param>
-		/// <param name="List">Lista wartoœci, które zostan¹ wyœwietlone w formancie.</param>
-		/// <param name="Count">Iloœæ elementów w formancie.</param>
-		/// <param name="InitialSelected">Numer domyœlnie wybranej wartoœci w formancie (pocz¹tek listy = 0).</param>
+		/// <param name="Target">Obiekt, związany z aplikacją Smart Tag (np. aktualny dokument).</param>
+		/// <param name="Props">Interfejs właściwości SmartTag.</param>
+		/// <param name="List">Lista wartości, które zostaną wyświetlone w formancie.</param>
+		/// <param name="Count">Ilość elementów w formancie.</param>
+		/// <param name="InitialSelected">Numer domyślnie wybranej wartości w formancie (początek listy = 0).</param>
 		public void PopulateListOrComboContent(int ControlID, string ApplicationName, int LocaleID, string Text, string Xml, object Target, ISmartDocProperties Props, ref System.Array List, ref int Count, ref int InitialSelected)
 		{
 			try
@@ -540,7 +540,7 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 				switch (ControlID)
 				{
 					case SHKONTRAHENT_SELEKCJA:
-						// gdy flaga ustawiona na true oznacza to, ¿e wczeœniej wyfiltrowaliœmy kontrahentów i zawartoœæ tej listy musi istnieæ w obiekcie wskazywanym za pomoc¹ List
+						// gdy flaga ustawiona na true oznacza to, że wcześniej wyfiltrowaliśmy kontrahentów i zawartość tej listy musi istnieć w obiekcie wskazywanym za pomocą List
 						if (doNotFillList || khPattern == null || khPattern.Trim().Length == 0)
 						{
 							List = System.Array.CreateInstance(System.Type.GetType("System.String"), 2);
@@ -552,7 +552,7 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 						}
 						Props.Write("IsEditable", "False");
 
-						// liczenie kontrahentów, bêd¹cych na starcie okna zawsze wszystkimi
+						// liczenie kontrahentów, będących na starcie okna zawsze wszystkimi
 						StringBuilder sql = new StringBuilder();
 						sql.Append("select count(kh_Symbol) ");
 						sql.Append(" from kh__Kontrahent inner join adr__Ewid ");
@@ -563,7 +563,7 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 
 						int count = (int)dataMan.ExecuteScalar(sql.ToString());
 
-						// zliczamy dodatkowy element na stringa wypisuj¹cego komunikat
+						// zliczamy dodatkowy element na stringa wypisującego komunikat
 						List = System.Array.CreateInstance(System.Type.GetType("System.String"), count + 1);
 						List.Initialize();
 
@@ -604,13 +604,13 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 			}
 		}
 		/// <summary>
-		/// Funkcja wywo³ywana w momencie za³¹czenia instrumentu Dispatch Namespace. Funkcja
-		/// inicjuje wartoœci formantów oraz pod³¹czenie bazy danych.
+		/// Funkcja wywoływana w momencie załączenia instrumentu Dispatch Namespace. Funkcja
+		/// inicjuje wartości formantów oraz podłączenie bazy danych.
 		/// </summary>
-		/// <param name="ApplicationName">Aplikacja wywo³uj¹ca.</param>
-		/// <param name="Document">Instancja rozwi¹zania Smart Tag.</param>
-		/// <param name="SolutionPath">Œcie¿ka rozwi¹zania Smart Tag.</param>
-		/// <param name="SolutionRegKeyRoot">Klucz rejestru rozwi¹zania Smart Tag.</param>
+		/// <param name="ApplicationName">Aplikacja wywołująca.</param>
+		/// <param name="Document">Instancja rozwiązania Smart Tag.</param>
+		/// <param name="SolutionPath">Ścieżka rozwiązania Smart Tag.</param>
+		/// <param name="SolutionRegKeyRoot">Klucz rejestru rozwiązania Smart Tag.</param>
 		public void SmartDocInitialize(string ApplicationName, object Document, string SolutionPath, string SolutionRegKeyRoot)
 		{
 			base.SmartDocInitialize(ApplicationName, Document, SolutionPath, SolutionRegKeyRoot);
@@ -627,7 +627,7 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 				sb.AppendFormat("{0}#content", NAMESPACE);
 			SHZAWARTOSC = sb.ToString();
 
-			// obs³uga logowania b³êdów
+			// obsługa logowania błędów
 			string log = cfgMan["/cfg/smartletter/errorlog"];
 			if (log != null)
 				excMan.Append(new ZenleZa.GT.Errors.XmlLogPublisher("ZenleZa.GT.SmartDocs.SmartLetter", log, false));
@@ -664,7 +664,7 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 
 				FillPdmData(true);
 
-				// pobranie plików z treœciami listów
+				// pobranie plików z treściami listów
 				docTemp = new DocFragmentCollection("smartletter", SolutionPath);
 				lastTemplateID = firstTemplateID + docTemp.Length - 1;
 
@@ -682,7 +682,7 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 			{
 				name = (string)pdmDT.Rows[0][0];
 				if (name.Length == 0)
-					name = (string)pdmDT.Rows[0][1]; // nazwaPelna jest pusta wiêc zapisujê w niej nazwê
+					name = (string)pdmDT.Rows[0][1]; // nazwaPelna jest pusta więc zapisuję w niej nazwę
 			}
 			else
 				name = GetValueFromControl(SHPODMIOT_ID, SHPODMIOT_NAZWA);
