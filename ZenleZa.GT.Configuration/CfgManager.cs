@@ -129,11 +129,11 @@ namespace ZenleZa.GT.Configuration
 					{
 						// The "encrypted" attribute is required, and only the value "0" (plain
 						// text) is accepted.
-						XmlAttribute ptrAttr = item.Attributes["encrypted"];
-						if (ptrAttr == null)
+						XmlAttribute encryptedAttr = item.Attributes["encrypted"];
+						if (encryptedAttr == null)
 							throw new Exception("Wystąpił błąd w pliku konfiguracyjnym.");
 			
-						if (ptrAttr.Value == "0")
+						if (encryptedAttr.Value == "0")
 						{
 							dbUser = item.InnerText;
 							// The value is split at the first backslash, e.g. "jan\abc" gives user
@@ -160,11 +160,11 @@ namespace ZenleZa.GT.Configuration
 				item = startupData["login"];
 				if (item != null)
 				{
-					XmlAttribute ptrAttr = item.Attributes["encrypted"];
-					if (ptrAttr == null)
+					XmlAttribute encryptedAttr = item.Attributes["encrypted"];
+					if (encryptedAttr == null)
 						throw new Exception("Wystąpił błąd w pliku konfiguracyjnym.");
 		
-					if (ptrAttr.Value == "0")
+					if (encryptedAttr.Value == "0")
 					{
 						pdmUser = item.InnerText;
 						int seppos = pdmUser.IndexOf(@"\");
@@ -228,11 +228,11 @@ namespace ZenleZa.GT.Configuration
 
 			try
 			{
-				// 0x11 is the Windows virtual-key code for Ctrl, and the 0x8000 bit is set while
-				// the key is held. Holding Ctrl skips the automatic sign-in and goes straight to
-				// the login dialog in the catch block.
-				short ss = GetAsyncKeyState(0x11);
-				if ((ss & 0x8000) == 0x8000)
+				// Keys.ControlKey is the Windows virtual-key code for Ctrl, and the 0x8000 bit is
+				// set while the key is held. Holding Ctrl skips the automatic sign-in and goes
+				// straight to the login dialog in the catch block.
+				short keyState = GetAsyncKeyState((int)Keys.ControlKey);
+				if ((keyState & 0x8000) == 0x8000)
 					throw new Exception("Automatyczne logowanie anulowane.");
 
 				StringBuilder q = new StringBuilder();

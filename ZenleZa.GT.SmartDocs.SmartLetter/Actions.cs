@@ -615,7 +615,7 @@ namespace ZenleZa.GT.SmartDocs.SmartLetter {
 		{
 			base.SmartDocInitialize(ApplicationName, Document, SolutionPath, SolutionRegKeyRoot);
 			// ustalenie nazwy sekcji etykiet
-			System.Xml.XmlNode node = xmlDesc.SelectSingleNode("//section[@id=\"3\"]");
+			System.Xml.XmlNode node = xmlDesc.SelectSingleNode("//section[@id=\"" + SHZAWARTOSC_ID + "\"]");
 			StringBuilder sb = new StringBuilder();
 			if (node != null)
 			{

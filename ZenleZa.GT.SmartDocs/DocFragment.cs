@@ -122,10 +122,10 @@ namespace ZenleZa.GT.SmartDocs
 		/// <summary>
 		/// Indeksator zwraca żądany szablon
 		/// </summary>
-		public DocFragment this[int ControlID]
+		public DocFragment this[int index]
 		{
 			// The index must be from 0 to Length-1. Anything else throws IndexOutOfRangeException.
-			get { return templatesList[ControlID]; }
+			get { return templatesList[index]; }
 		}
 	}
 }

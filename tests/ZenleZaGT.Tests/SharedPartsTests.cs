@@ -13,7 +13,7 @@ namespace ZenleZaGT.Tests
 	public class SharedPartsTests
 	{
 		[Fact]
-		public void J1_SettingsAreReadThroughTheRegistryKey()
+		public void SettingsAreReadThroughTheRegistryKey()
 		{
 			string dir = Env.Settings(@"<sql_server>localhost</sql_server><auth_mode>sql</auth_mode>
 				<sql_login encrypted=""0"">sa\pa'ss\x</sql_login><database>FirmaDemo</database><login encrypted=""0"">Kowalski\tajne</login>");
@@ -35,7 +35,7 @@ namespace ZenleZaGT.Tests
 		}
 
 		[Fact]
-		public void J1_OnlyPlainTextLoginsAreAccepted()
+		public void OnlyPlainTextLoginsAreAccepted()
 		{
 			Env.Settings(@"<sql_login encrypted=""1"">sa\x</sql_login>");
 			Assert.Equal("Szyfrowanie nie jest obsługiwane w tej wersji.", Assert.Throws<Exception>(() => new CfgManager()).Message);
@@ -44,7 +44,7 @@ namespace ZenleZaGT.Tests
 		}
 
 		[Fact]
-		public void J4_XmlLogKeepsInnerExceptionsNested()
+		public void XmlLogKeepsInnerExceptionsNested()
 		{
 			string log = Path.GetTempFileName();
 			ExceptionManager man = new ExceptionManager();
@@ -65,7 +65,7 @@ namespace ZenleZaGT.Tests
 		}
 
 		[Fact]
-		public void J7_TemplatesLoadAndBrokenOnesAreSkipped()
+		public void TemplatesLoadAndBrokenOnesAreSkipped()
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "zenleza-ddf-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
@@ -82,7 +82,7 @@ namespace ZenleZaGT.Tests
 		}
 
 		[Fact]
-		public void J8_ContractorFilterBuildsItsWhere()
+		public void ContractorFilterBuildsItsWhere()
 		{
 			KHFilterForm form = new KHFilterForm();
 			Assert.Equal("(1=1)", form.Where);

@@ -23,7 +23,7 @@ namespace ZenleZaGT.Tests
 		}
 
 		[Fact]
-		public void J2_GoodCredentialsAndRightsGiveAClosedConnection()
+		public void GoodCredentialsAndRightsGiveAClosedConnection()
 		{
 			Env.Server();
 			SqlConnection cn = Cfg(1301, 9999).GetConnection();
@@ -37,7 +37,7 @@ namespace ZenleZaGT.Tests
 		[InlineData(@"Kowalski\zle", false)]
 		[InlineData(@"Wiśniewski\piotr", false)]
 		[InlineData(@"Kowalski\tajne", true)]
-		public void J2_WrongPasswordMissingRightsOrHeldCtrlOpenTheLoginDialog(string login, bool holdCtrl)
+		public void WrongPasswordMissingRightsOrHeldCtrlOpenTheLoginDialog(string login, bool holdCtrl)
 		{
 			Env.Server(login);
 			CfgManager cfg = Cfg(1, 2);
@@ -58,7 +58,7 @@ namespace ZenleZaGT.Tests
 		}
 
 		[Fact]
-		public void J3_LoginDialogListsCompaniesAndChecksThePassword()
+		public void LoginDialogListsCompaniesAndChecksThePassword()
 		{
 			Env.Server(@"Kowalski\zle");
 			CfgManager cfg = Cfg(1);
@@ -101,7 +101,7 @@ namespace ZenleZaGT.Tests
 		}
 
 		[Fact]
-		public void J4_J5_DataManagerQueriesAndLogsSqlErrors()
+		public void DataManagerQueriesAndLogsSqlErrors()
 		{
 			string dir = Env.Server();
 			CfgManager cfg = Cfg(1);

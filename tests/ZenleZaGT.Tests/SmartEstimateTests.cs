@@ -16,7 +16,7 @@ namespace ZenleZaGT.Tests
 		static string C(decimal d) { return d.ToString("C"); }
 
 		[Fact]
-		public void J14_StartWritesTheSignedInUser()
+		public void StartWritesTheSignedInUser()
 		{
 			Word w = Start();
 			Assert.Equal("Jan Kowalski", w["//x:createdby"]);
@@ -24,7 +24,7 @@ namespace ZenleZaGT.Tests
 		}
 
 		[Fact]
-		public void J15_CustomerAndContactAreInserted()
+		public void CustomerAndContactAreInserted()
 		{
 			Word w = Start();
 			string pane;
@@ -60,7 +60,7 @@ namespace ZenleZaGT.Tests
 		}
 
 		[Fact]
-		public void J16_GoodsRowsAreAddedChangedAndDeleted()
+		public void GoodsRowsAreAddedChangedAndDeleted()
 		{
 			Word w = Start();
 			string pane = w.Do("select 204 1", "select 209 2", "text 208 3", "pane");
@@ -98,7 +98,7 @@ namespace ZenleZaGT.Tests
 		}
 
 		[Fact]
-		public void J16_ForeignPriceIsConvertedAndWrongQuantitiesAreCaught()
+		public void ForeignPriceIsConvertedAndWrongQuantitiesAreCaught()
 		{
 			Word w = Start();
 			string pane = w.Do("select 204 1", "select 211 10", "pane");
@@ -121,7 +121,7 @@ namespace ZenleZaGT.Tests
 		}
 
 		[Fact]
-		public void J9_GoodsFilterNarrowsTheListAndKeepsItsChoices()
+		public void GoodsFilterNarrowsTheListAndKeepsItsChoices()
 		{
 			Word w = Start();
 			string[] groups = null;

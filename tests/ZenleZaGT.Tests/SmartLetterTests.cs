@@ -16,7 +16,7 @@ namespace ZenleZaGT.Tests
 		}
 
 		[Fact]
-		public void J10_StartWritesTheCompanyAndSignsIn()
+		public void StartWritesTheCompanyAndSignsIn()
 		{
 			Word w = Start();
 			Assert.Equal("Firma Demo Sp. z o.o.", w["//x:organization/x:name"]);
@@ -38,7 +38,7 @@ namespace ZenleZaGT.Tests
 		}
 
 		[Fact]
-		public void J6_PaneShowsSectionsControlsAndHelp()
+		public void PaneShowsSectionsControlsAndHelp()
 		{
 			string pane = Start().Do("pane");
 			Assert.Contains("[1] urn:zenleza-gt:smartletter#organization \"Dane firmy\"", pane);
@@ -50,7 +50,7 @@ namespace ZenleZaGT.Tests
 		}
 
 		[Fact]
-		public void J6_J7_MissingHelpGivesTheFallbackAndBrokenTemplatesAreSkipped()
+		public void MissingHelpGivesTheFallbackAndBrokenTemplatesAreSkipped()
 		{
 			string folder = Path.Combine(Path.GetTempPath(), "zenleza-letter-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(folder);
@@ -71,7 +71,7 @@ namespace ZenleZaGT.Tests
 		}
 
 		[Fact]
-		public void J11_EditedCompanyIsInserted()
+		public void EditedCompanyIsInserted()
 		{
 			Word w = Start();
 			w.Do("text 101 Nowa Firma S.A.", "text 106 Radom", "click 112");
@@ -81,7 +81,7 @@ namespace ZenleZaGT.Tests
 		}
 
 		[Fact]
-		public void J12_ContractorIsListedSelectedAndInserted()
+		public void ContractorIsListedSelectedAndInserted()
 		{
 			Word w = Start();
 			string pane;
@@ -109,7 +109,7 @@ namespace ZenleZaGT.Tests
 		}
 
 		[Fact]
-		public void J12_FilterDialogNarrowsTheList()
+		public void FilterDialogNarrowsTheList()
 		{
 			Word w = Start();
 			Env.WhenShown<KHFilterForm>(f =>
@@ -124,7 +124,7 @@ namespace ZenleZaGT.Tests
 		}
 
 		[Fact]
-		public void J13_TemplateContentGoesIntoTheLetter()
+		public void TemplateContentGoesIntoTheLetter()
 		{
 			Word w = Start();
 			string pane = w.Do("pane");

@@ -10,7 +10,7 @@ namespace ZenleZaGT.Tests
 	public class SmartOfferTests
 	{
 		[Fact]
-		public void J17_SignInNeedsTheOfferRights()
+		public void SignInNeedsTheOfferRights()
 		{
 			Env.Server();
 			bool dialog = false;
@@ -29,7 +29,7 @@ namespace ZenleZaGT.Tests
 		}
 
 		[Fact]
-		public void J18_GoodsAreWrittenIntoTheOffer()
+		public void GoodsAreWrittenIntoTheOffer()
 		{
 			Env.Server();
 			Word w = new Word("SmartOffer", "offer.xml");
@@ -68,7 +68,7 @@ namespace ZenleZaGT.Tests
 		}
 
 		[Fact]
-		public void J18_GoodsFilterNarrowsTheList()
+		public void GoodsFilterNarrowsTheList()
 		{
 			Env.Server();
 			Word w = new Word("SmartOffer", "offer.xml");
