@@ -6,13 +6,13 @@ namespace ZenleZa.GT.Errors
 	public class XmlLogPublisher : IExceptionPublisher
 	{
     private string	LogFileName;
-    private string	OrginID;
+    private string	OriginID;
     /// <summary>
     /// With reset set, any existing log is deleted so this run starts a fresh file.
     /// </summary>
-    public XmlLogPublisher(string orginID, string logFile, bool reset)
+    public XmlLogPublisher(string originID, string logFile, bool reset)
     {
-      OrginID				= orginID;
+      OriginID				= originID;
       LogFileName			= logFile;
       if (reset && File.Exists(LogFileName))
         File.Delete(LogFileName);
@@ -61,7 +61,7 @@ namespace ZenleZa.GT.Errors
       exception.Attributes.Append(attr);
       //attr:  from
       attr = doc.CreateAttribute("from");
-      attr.Value = OrginID;
+      attr.Value = OriginID;
       exception.Attributes.Append(attr);
       //attr:  type
       attr = doc.CreateAttribute("type");
