@@ -170,7 +170,7 @@ namespace ZenleZa.GT.SmartDocs.SmartEstimate
                                 ZenlezaValue2Doc("customer/contact/phone", "");
                             ZenlezaValue2Doc("customer/contact/email", GetValueFromControl(SHKONTRAHENT_ID, SHKONTRAHENT_CTEMAIL));
 
-                            // From now on the zenleza button reads "Zmień" (see
+                            // From now on the insert button reads "Zmień" (see
                             // get_ControlCaptionFromID).
                             isKHDataFilled = true;
                             break;
@@ -196,7 +196,7 @@ namespace ZenleZa.GT.SmartDocs.SmartEstimate
                             
                             string twQuantity = GetValueFromControl(SHZAWARTOSC_ID, SHZAWARTOSC_ILOSC);
                             // Convert.ToDecimal throws on text it cannot parse, which ends the
-                            // zenleza through the outer catch.
+                            // insert through the outer catch.
                             if (Convert.ToDecimal(twQuantity) == 0)
                                 if (MessageBox.Show("Ilość jednostek towaru wynosi 0,00. Kontynuować ?", "Kosztorys", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No)
                                     break;
